@@ -34,7 +34,9 @@ namespace Jayrock.Json.Conversion
             }
             catch (Newtonsoft.Json.JsonException e)
             {
-                throw new JsonException(e.Message, e);
+                // A name that the enum lacks: callers look for "requested value" in the text.
+                bool badName = e.GetBaseException() is ArgumentException;
+                throw new JsonException(badName ? "Cannot import the requested value: " + e.GetBaseException().Message : e.Message, e);
             }
         }
 

@@ -161,12 +161,12 @@ namespace GUIWindows
             // c2
             // 
             this.c2.Text = global::GUIWindows.Properties.Resources.c2HeaderText;
-            this.c2.Width = 130;
+            this.c2.Width = 170;
             // 
             // c3
             // 
             this.c3.Text = global::GUIWindows.Properties.Resources.c3HeaderText;
-            this.c3.Width = 190;
+            this.c3.Width = 150;
             // 
             // c4
             // 

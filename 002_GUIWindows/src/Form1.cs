@@ -152,6 +152,7 @@ namespace GUIWindows
         private void quitToolStripMenuItem_Click(object sender, EventArgs e)
         {
             server.Stop();
+            notifyIcon1.Visible = false;
             Application.Exit();
         }
     }

@@ -42,6 +42,8 @@ public class GUIWindowsTests : IDisposable
 
     public void Dispose()
     {
+        // Lets the server report a client that a test has just closed before the form goes.
+        Thread.Sleep(200);
         if (ui.IsAlive)
             Click("quitToolStripMenuItem");
         ui.Join(10000);

@@ -15,7 +15,6 @@ using AppLauncher2.Utility.PathUtinity;
 using AppLauncher2.Utility.InstallUtility;
 using AppLauncher2.Utility.CheckFileSizeUtility;
 using Utility.LanguageUtility;
-using AppLauncher2.Utility.KillProcessUtility;
 using System.Text.RegularExpressions;
 
 namespace AppLauncher2

@@ -78,13 +78,14 @@ namespace AppLauncher2
             
            
             appInfoList = new List<AppInfo>();
-            AppInfo appInfo = new AppInfo();
+            AppInfo appInfo;
             string appRegistryName;
              string[] subkeys = appsInstallRegistry.GetSubKeyNames();
                 for (int i = 0; i < subkeys.Length; i++)
                 {
                         appRegistryName = subkeys[i];
                         individualappRegistry = appsInstallRegistry.OpenSubKey(appRegistryName);
+                        appInfo = new AppInfo();
                         appInfo.AppName = appRegistryName;
                         appInfo.IconPath = Path.Combine("", individualappRegistry.GetValue("iconPath").ToString());
                         appInfo.ExePath = Path.Combine("", individualappRegistry.GetValue("installPath").ToString());

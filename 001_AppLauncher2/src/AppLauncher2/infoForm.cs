@@ -25,7 +25,7 @@ namespace AppLauncher2
 
         public infoForm(String info, AppButton appButton)
         {
-            Utility.LanguageUtility.Language.setACCultureAccordingToLanguage();
+            global::Utility.LanguageUtility.Language.setACCultureAccordingToLanguage();
             InitializeComponent(); 
             button1.Enabled = false;    
             textBox1.Text = info;
@@ -38,7 +38,7 @@ namespace AppLauncher2
 
         public infoForm(String info)
         {
-            Utility.LanguageUtility.Language.setACCultureAccordingToLanguage();
+            global::Utility.LanguageUtility.Language.setACCultureAccordingToLanguage();
             InitializeComponent();
             this.Text = LauncherResources.GetObject("About").ToString();
             textBox1.Text = info;
@@ -143,14 +143,14 @@ namespace AppLauncher2
         /// </returns>
         private string getUpdateInfo()
         {   
-            Utility.LanguageUtility.Language.setACCultureAccordingToLanguage();
+            global::Utility.LanguageUtility.Language.setACCultureAccordingToLanguage();
 
             try
             {
-                string region = Utility.RegionUtility.RegionUtility.getRegionName();
+                string region = global::Utility.RegionUtility.RegionUtility.getRegionName();
                 Console.WriteLine(region);
 
-                string standardLanguage = Utility.LanguageUtility.Language.getStandardLanguage();
+                string standardLanguage = global::Utility.LanguageUtility.Language.getStandardLanguage();
                 Console.WriteLine(standardLanguage);
 
                 string host;
@@ -166,7 +166,7 @@ namespace AppLauncher2
                 System.Xml.XmlDocument appXmlDocument = new System.Xml.XmlDocument(); 
                 appXmlDocument.XmlResolver = null;
                 appXmlDocument.Load(host + "/interface-app.xml");              
-                System.Xml.XmlNodeList versionList = appXmlDocument.DocumentElement.SelectNodes("/app/version/region[@val='" + Utility.RegionUtility.RegionUtility.getRegionName() +"']/parent::node()");
+                System.Xml.XmlNodeList versionList = appXmlDocument.DocumentElement.SelectNodes("/app/version/region[@val='" + global::Utility.RegionUtility.RegionUtility.getRegionName() +"']/parent::node()");
                 System.Version latestVersion = new Version(appButton.version);
                 String tempUpdateInfo = null;
 

@@ -1,7 +1,6 @@
 using System.ComponentModel;
 using System.Windows.Forms;
 using Microsoft.Win32;
-using ASNetwork;
 using AppLauncher2;
 
 

@@ -1,0 +1,7 @@
+namespace Utility.Net
+{
+    public interface IDownloadListener
+    {
+        void beToldDownloadInfo(DownloadMessage m);
+    }
+}

@@ -1,0 +1,7 @@
+namespace appStore.Model
+{
+    public interface IAppStoreInstallListener
+    {
+        void beToldInstallSuccessfully(bool isInstallSuccess, string appName);
+    }
+}

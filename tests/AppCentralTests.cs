@@ -183,7 +183,7 @@ public class AppCentralTests : IDisposable
     }
 
     [Fact]
-    public void Uninstall_AsksFirst_NoKeepsTheApp_YesRemovesTheButtonAndRunsTheUninstaller()
+    public void Uninstall_AsksFirst_NoKeepsTheApp_YesRemovesTheButtonAndRunsTheUninstaller_AlsoWhileDownloading()
     {
         WithMainWindow(form =>
         {
@@ -196,6 +196,16 @@ public class AppCentralTests : IDisposable
             Assert.Equal(new[] { "alpha", "gamma" }, Buttons(form).Select(b => b.appName));
             Assert.DoesNotContain("unins-alpha /verysilent", File.ReadAllLines(Log));
             Logged("unins-beta /verysilent");
+            // while its update downloads: Yes stops the download (one download less) and uninstalls it
+            AppButton alpha = Button(form, "alpha");
+            alpha.AppDownloadThreadEnable = true;
+            Form1.countProgress = 1;
+            Answer("Yes");
+            Field<ToolStripMenuItem>(alpha, "uninstallToolStripMenuItem").PerformClick();
+            Assert.Equal(0, Form1.countProgress);
+            Assert.False(alpha.AppDownloadThreadEnable);
+            Assert.Equal(new[] { "gamma" }, Buttons(form).Select(b => b.appName));
+            Logged("unins-alpha /verysilent");
         });
     }
 

@@ -24,7 +24,6 @@ public class BridgeTests : IDisposable
 
     public BridgeTests()
     {
-        Directory.CreateDirectory(dir);
         bridge.ServerStopped += (s, e) => Log("ServerStopped");
         bridge.HeadsetConnected += (s, e) => Log("HeadsetConnected");
         bridge.HeadsetDisconnected += (s, e) => Log("HeadsetDisconnected");
@@ -34,6 +33,7 @@ public class BridgeTests : IDisposable
         bridge.ClientDisconnected += (s, e) => Log("ClientDisconnected");
         bridge.HeadsetPortName = Path.Combine(dir, "ttyTG");
         bridge.Start(Bridge.DEFAULT_HOST, Bridge.DEFAULT_PORT);
+        Directory.CreateDirectory(dir);
     }
 
     void Log(string e) { lock (events) events.Add(e); }

@@ -918,8 +918,7 @@ namespace ThinkGear.Libraries {
 				}
 			}
 
-			if(c.enableRawOutput != currentConfig.enableRawOutput)
-				outFormat.EnableRawOutput = c.enableRawOutput;
+			outFormat.EnableRawOutput = c.enableRawOutput;
 
 			currentConfig = c;
 		}

@@ -1,4 +1,4 @@
-// Example: starts the Bridge on 127.0.0.1:13854 with the headset port given as first argument,
+// Example: starts the Bridge on 127.0.0.1:13854 with the headset port given as first argument (else every port is tried),
 // prints its events and stops it on Ctrl+C (or SIGINT).
 using System;
 using System.Threading;
@@ -19,7 +19,8 @@ class Program {
 		bridge.ClientDisconnected += (s, e) => Console.WriteLine("ClientDisconnected");
 		bridge.ErrorCleared += (s, e) => Console.WriteLine("ErrorCleared");
 
-		bridge.HeadsetPortName = args[0];
+		if (args.Length > 0)
+			bridge.HeadsetPortName = args[0];
 		bridge.Start(Bridge.DEFAULT_HOST, Bridge.DEFAULT_PORT);
 
 		ManualResetEvent ended = new ManualResetEvent(false);

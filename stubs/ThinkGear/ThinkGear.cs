@@ -146,9 +146,10 @@ namespace RalvoVia.ThinkGear
             Scan(SerialPort.GetPortNames());
         }
 
+        // No port name given: every port is tried.
         public void ConnectScan(string portName)
         {
-            Scan(new[] { portName });
+            Scan(portName == null ? SerialPort.GetPortNames() : new[] { portName });
         }
 
         // A port that gives a valid packet within VALIDATE_TIMEOUT becomes the connected device.

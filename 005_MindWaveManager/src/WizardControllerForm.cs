@@ -213,13 +213,14 @@ namespace MindWaveManager
             WizardFinished(this, new WizardEventArgs(false));
           }
           break;
-        // Only this path raises WizardFinished with success.
+        // Both found paths raise WizardFinished with success.
         case WizardStates.MindWaveWithIDFound:
           currentForm.Dispose();
           WizardFinished(this, new WizardEventArgs(true));
           break;
         case WizardStates.MindWaveFound:
           currentForm.Dispose();
+          WizardFinished(this, new WizardEventArgs(true));
           break;
       }
     }

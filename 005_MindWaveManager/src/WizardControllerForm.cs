@@ -1,7 +1,7 @@
 /*
  * Drives the pairing wizard as a state machine, using an invisible borderless form that shows one
  * modal step form at a time. A step moves the wizard on by calling NextState, which picks the next
- * form from the current state and isContinue and disposes the previous one. Each step's
+ * form from the current state and isContinue and ends the previous one. Each step's
  * FormClosing is wired to end the wizard with failure. Calls from worker threads are marshalled
  * onto the UI thread with Invoke, and WizardStarted and WizardFinished tell the host when the
  * wizard begins and ends.
@@ -125,6 +125,17 @@ namespace MindWaveManager
       Dispose();
     }
 
+    /// <summary>
+    /// Ends a finished step without reporting failure. Under Mono, disposing a modal form whose
+    /// loop is running ends the next step's loop at once and leaves its own loop waiting, so the
+    /// step is closed instead, which also runs its own FormClosing clean-up.
+    /// </summary>
+    void EndStep(Form step)
+    {
+      step.FormClosing -= currentForm_FormClosing;
+      step.Close();
+    }
+
     public void NextState(Boolean isContinue, object param)
     {
       if (this.InvokeRequired)
@@ -137,7 +148,7 @@ namespace MindWaveManager
       {
         case WizardStates.TurnOnMindWave:
           state = WizardStates.ChooseSearchMethod;
-          currentForm.Dispose();
+          EndStep(currentForm);
           currentForm = new ChooseScan(this);
           currentForm.FormClosing += currentForm_FormClosing;
           currentForm.ShowDialog(this.Parent);
@@ -158,9 +169,9 @@ namespace MindWaveManager
             currentForm.FormClosing += currentForm_FormClosing;
             state = WizardStates.ScanningForHeadset;
           }
-          // The choice form is disposed only after its values have been read and the scan form
+          // The choice form is ended only after its values have been read and the scan form
           // created.
-          c.Dispose();
+          EndStep(c);
           currentForm.ShowDialog(this.Parent);
           break;
         case WizardStates.ScanningForHeadset:
@@ -170,7 +181,7 @@ namespace MindWaveManager
           currentForm = new ResultPrompt(this, false, isContinue, (HeadsetArgs)param);
           currentForm.FormClosing += currentForm_FormClosing;
           state = isContinue ? WizardStates.MindWaveFound : WizardStates.MindWaveNotFound;
-          spw.Dispose();
+          EndStep(spw);
           currentForm.ShowDialog(this.Parent);
           break;
         case WizardStates.ScanningForHeadsets:
@@ -180,13 +191,13 @@ namespace MindWaveManager
           state = isContinue ? WizardStates.MindWaveWithIDFound : WizardStates.MindWavesNotFound;
           currentForm = new ResultPrompt(this, true, isContinue, (HeadsetArgs)param);
           currentForm.FormClosing += currentForm_FormClosing;
-          shs.Invoke(new MethodInvoker(delegate { shs.Dispose(); }));
+          EndStep(shs);
           currentForm.ShowDialog(this.Parent);
           break;
         // A retry goes back to ChooseSearchMethod with a new ChooseScan form, and declining raises
         // WizardFinished with false.
         case WizardStates.MindWavesNotFound:
-          currentForm.Dispose();
+          EndStep(currentForm);
           if (isContinue) 
           {
             state = WizardStates.ChooseSearchMethod;
@@ -200,7 +211,7 @@ namespace MindWaveManager
           }
           break;
         case WizardStates.MindWaveNotFound:
-          currentForm.Dispose();
+          EndStep(currentForm);
           if (isContinue) 
           {
             state = WizardStates.ChooseSearchMethod;
@@ -215,11 +226,11 @@ namespace MindWaveManager
           break;
         // Both found paths raise WizardFinished with success.
         case WizardStates.MindWaveWithIDFound:
-          currentForm.Dispose();
+          EndStep(currentForm);
           WizardFinished(this, new WizardEventArgs(true));
           break;
         case WizardStates.MindWaveFound:
-          currentForm.Dispose();
+          EndStep(currentForm);
           WizardFinished(this, new WizardEventArgs(true));
           break;
       }

@@ -1,7 +1,7 @@
 /*
  * Main window: the General tab shows whether the headset is paired and starts the pairing wizard
  * or unpairs it. In wizard-only mode the panel stays hidden, starts the wizard as soon as it is
- * shown, and closes (ending the program) when the wizard finishes.
+ * shown, and closes (ending the program) when the wizard has finished.
  */
 using System;
 using System.Drawing;
@@ -45,7 +45,10 @@ namespace MindWaveManager
       if (wizardOnly)
       {
         this.Hide();
+        // Start returns after WizardFinished, once the wizard's modal loops have ended; Mono ends
+        // the program only when the main form closes from its own loop.
         startPairButton_Click(this, EventArgs.Empty);
+        this.Close();
       }
     }
 
@@ -71,7 +74,6 @@ namespace MindWaveManager
     {
       startPairButton.Enabled = true;
       if (((WizardEventArgs)e).isSuccess) SetPaired(true);
-      if (wizardOnly) this.Close();
     }
 
     private void unpairButton_Click(object sender, EventArgs e)

@@ -40,7 +40,6 @@ public class MindWaveManagerTests
   {
     public MainPanel Panel;
     readonly Thread thread;
-    SynchronizationContext sync;
 
     public Ui(Boolean wizardOnly)
     {
@@ -48,7 +47,7 @@ public class MindWaveManagerTests
       thread = new Thread(() =>
       {
         Panel = new MainPanel(wizardOnly);
-        Panel.Shown += (s, e) => { sync = SynchronizationContext.Current; ready.Set(); };
+        Panel.Shown += (s, e) => ready.Set();
         Application.Run(Panel);
       });
       thread.SetApartmentState(ApartmentState.STA);
@@ -58,9 +57,7 @@ public class MindWaveManagerTests
 
     public T On<T>(Func<T> f)
     {
-      T r = default(T);
-      sync.Send(_ => r = f(), null);
-      return r;
+      return (T)Panel.Invoke(f);
     }
 
     public static object Field(object o, String name) =>
@@ -78,7 +75,7 @@ public class MindWaveManagerTests
     }
 
     // Posted, not sent: a click that opens the next modal step returns only when that step ends.
-    public void Click(Form f, String button) => sync.Post(_ => ((Button)Field(f, button)).PerformClick(), null);
+    public void Click(Form f, String button) => Panel.BeginInvoke(new MethodInvoker(((Button)Field(f, button)).PerformClick));
 
     public String Text(Form f, String control) => On(() => ((Control)Field(f, control)).Text);
 
@@ -86,7 +83,7 @@ public class MindWaveManagerTests
 
     public void Dispose()
     {
-      if (thread.IsAlive) sync.Post(_ => Application.ExitThread(), null);
+      if (thread.IsAlive) Panel.BeginInvoke(new MethodInvoker(Application.ExitThread));
       thread.Join(5000);
     }
 
@@ -242,11 +239,15 @@ public class MindWaveManagerTests
   [InlineData(" 1A2", false)]
   public void ChooseScan_ContinueOnlyForFourHexDigits(String id, Boolean enabled)
   {
-    using (var c = new ChooseScan(new WizardControllerForm()))
-    {
-      c.manualSearchRadio.Checked = true;
-      c.mindWaveID.Text = id;
-      Assert.Equal(enabled, ((Button)Ui.Field(c, "continueButton")).Enabled);
-    }
+    using (var ui = new Ui(false))
+      Assert.Equal(enabled, ui.On(() =>
+      {
+        using (var c = new ChooseScan(new WizardControllerForm()))
+        {
+          c.manualSearchRadio.Checked = true;
+          c.mindWaveID.Text = id;
+          return ((Button)Ui.Field(c, "continueButton")).Enabled;
+        }
+      }));
   }
 }

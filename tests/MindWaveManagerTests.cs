@@ -47,7 +47,7 @@ public class MindWaveManagerTests
       thread = new Thread(() =>
       {
         Panel = new MainPanel(wizardOnly);
-        Panel.Shown += (s, e) => ready.Set();
+        Panel.HandleCreated += (s, e) => ready.Set();
         Application.Run(Panel);
       });
       thread.SetApartmentState(ApartmentState.STA);
@@ -75,7 +75,12 @@ public class MindWaveManagerTests
     }
 
     // Posted, not sent: a click that opens the next modal step returns only when that step ends.
-    public void Click(Form f, String button) => Panel.BeginInvoke(new MethodInvoker(((Button)Field(f, button)).PerformClick));
+    public void Click(Form f, String button)
+    {
+      Button b = (Button)Field(f, button);
+      for (int i = 0; i < 100 && !On(() => b.CanSelect); i++) Thread.Sleep(50);
+      Panel.BeginInvoke(new MethodInvoker(b.PerformClick));
+    }
 
     public String Text(Form f, String control) => On(() => ((Control)Field(f, control)).Text);
 
@@ -182,8 +187,9 @@ public class MindWaveManagerTests
     using (new StandIn())
     using (var ui = new Ui(true))
     {
+      PowerOn p = ui.WaitFor<PowerOn>();
       Assert.False(ui.On(() => ui.Panel.Visible));
-      ui.Click(ui.WaitFor<PowerOn>(), "continueButton");
+      ui.Click(p, "continueButton");
       ui.ChooseTyped("1A2B");
       ui.Click(ui.WaitFor<ResultPrompt>(), "continueButton");
       Assert.True(ui.Ended(10));

@@ -47,7 +47,9 @@ public class MindWaveManagerTests
       thread = new Thread(() =>
       {
         Panel = new MainPanel(wizardOnly);
-        Panel.HandleCreated += (s, e) => ready.Set();
+        // Wizard-only mode shows the wizard from inside the panel's Shown.
+        if (wizardOnly) Panel.HandleCreated += (s, e) => ready.Set();
+        else Panel.Shown += (s, e) => ready.Set();
         Application.Run(Panel);
       });
       thread.SetApartmentState(ApartmentState.STA);

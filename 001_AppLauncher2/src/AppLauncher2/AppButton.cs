@@ -482,7 +482,7 @@ namespace AppLauncher2
                     try
                     {
                         NetworkInterface.GetIsNetworkAvailable();//else  判断internet是否可使用
-                        TcpClient client = new TcpClient("www.google.com", 80);
+                        TcpClient client = new TcpClient(System.Configuration.ConfigurationManager.AppSettings["InternetCheckHost"], 80);
                         client.Close();
                         inForm.Show();//启动download任务
                     }

@@ -357,7 +357,7 @@ namespace AppLauncher2
             {
                 NetworkInterface.GetIsNetworkAvailable();
                 
-                TcpClient nClient = new TcpClient("www.google.com", 80);
+                TcpClient nClient = new TcpClient(System.Configuration.ConfigurationManager.AppSettings["InternetCheckHost"], 80);
                 nClient.Close();
                 
                 
@@ -381,7 +381,7 @@ namespace AppLauncher2
             Version remoteVersion = new Version();
 
             //获得原始Path url
-            String URL = "http://download.example/betatest/AppCentral";
+            String URL = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "AppCentral";
 
             String VersionURL = URL + "/latest.txt";
             Console.WriteLine("VersionURL is " + VersionURL);
@@ -413,7 +413,7 @@ namespace AppLauncher2
                         {
                            closeProgress() ;
                             
-                            URL = "http://download.example/betatest/AppCentral/" + remoteVersion + "/AppCentral-Setup.exe";
+                            URL = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "AppCentral/" + remoteVersion + "/AppCentral-Setup.exe";
                            ProgressForm updateForm = new ProgressForm(URL,this);
                            Console.WriteLine("updateForm.pictureBox1.Visible.ToString()");
                            updateForm.ShowDialog();

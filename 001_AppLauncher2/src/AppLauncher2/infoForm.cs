@@ -156,11 +156,11 @@ namespace AppLauncher2
                 string host;
                 if (region == "China")
                 {
-                    host = "http://203.0.113.18:5795/AppCentral/betatest/" + appName + "/";
+                    host = System.Configuration.ConfigurationManager.AppSettings["UpdateServerChina"] + appName + "/";
                 }
                 else
                 {
-                    host = "http://download.example/betatest/" + appName + "/";
+                    host = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + appName + "/";
                 }
 
                 System.Xml.XmlDocument appXmlDocument = new System.Xml.XmlDocument(); 

@@ -451,11 +451,11 @@ namespace appStore.Model
 
             if (p.Equals("China"))
             {
-                mapURL = "http://203.0.113.10:5795/AppCentral/betatest/interfaceForAllApps.xml";
+                mapURL = System.Configuration.ConfigurationManager.AppSettings["AppStoreServerChina"] + "interfaceForAllApps.xml";
             }
             else
             {
-                mapURL = "http://download.appvendor.example/betatest/interfaceForAllApps.xml";
+                mapURL = System.Configuration.ConfigurationManager.AppSettings["AppStoreServer"] + "interfaceForAllApps.xml";
             }
             //------------------------
 

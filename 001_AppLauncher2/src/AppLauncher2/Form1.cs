@@ -403,6 +403,7 @@ namespace AppLauncher2
                         {
                             progressForm.AppCentralDownloadThreadEnable = false;
                             progressForm.CloseForm();
+                            countProgress--;
                             MessageBox.Show((String)LauncherResources.GetObject("NoUpdates"),
                                                   LauncherResources.GetObject("Attention").ToString(),
                                                          MessageBoxButtons.OK,

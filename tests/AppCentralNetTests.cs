@@ -14,36 +14,55 @@ using appStore.View;
 using Microsoft.Win32;
 using Xunit;
 
-// AppCentral's network jobs through Form1 as Program makes it, against python3's http.server on 127.0.0.77:80
-// (tests/App.config points AppCentral's server settings and internet check there), with the stand-in setups.
+// AppCentral's network jobs through Form1 as Program.Main opens it, against python3's http.server on 127.0.0.77:80
+// (tests/App.config points AppCentral's server settings and internet check there), serving the stand-in setups.
 public class AppCentralNetTests : IDisposable
 {
-    const string Host = "127.0.0.77";
-    const string Apps = @"SOFTWARE\RalvoVia, Inc.\apps";
-    readonly string root = Path.Combine(Path.GetTempPath(), "acnet-" + Guid.NewGuid().ToString("N"));
+    const string Host = "127.0.0.77", Base = @"SOFTWARE\RalvoVia, Inc.";
+    readonly string root = Path.Combine(Path.GetTempPath(), "appcentral-net-" + Guid.NewGuid().ToString("N"));
     readonly string srv;
+    RegistryKey appCentral;
     Process server;
     Form1 form;
+    Thread ui;
 
     public AppCentralNetTests()
     {
-        srv = Path.Combine(root, "srv", "betatest");
+        RuntimeHelpers_RunClassConstructor();
+        srv = Path.Combine(root, "betatest");
         Directory.CreateDirectory(srv);
-        AppCentralFixture.Register(root);
+        Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
+        Registry.LocalMachine.DeleteSubKeyTree(Base, false);
+        appCentral = Registry.LocalMachine.CreateSubKey(Base + @"\AppCentral");
+        appCentral.SetValue("AppCentralPath", Path.Combine(root, "ac"));
+        appCentral.SetValue("AppCentralLanguage", "en");
+        appCentral.SetValue("installVersion", "1.0.0");
+        foreach (string tool in new[] { "thinkgearinstallpath", "cogniScoreConnectorInstallPath", "mindWaveManagerInstallPath", "documentation" })
+            appCentral.SetValue(tool, "/bin/true");
+        appCentral.Flush();
+        Registry.LocalMachine.CreateSubKey(Base + @"\apps").Flush();
+        Registry.CurrentUser.CreateSubKey(@"Control Panel\International\Geo").SetValue("Nation", "244");
+        Form1.countProgress = 0;
     }
+
+    // The same registry and HOME as the main window's tests (set once per process, before the registry is first used).
+    static void RuntimeHelpers_RunClassConstructor() =>
+        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AppCentralTests).TypeHandle);
 
     public void Dispose()
     {
-        if (form != null && !form.IsDisposed) { try { form.Invoke((Action)form.Dispose); } catch (Exception) { } }
+        if (form != null && !form.IsDisposed)
+            form.Invoke((Action)(() => { foreach (Form f in Application.OpenForms.Cast<Form>().Where(f => !f.InvokeRequired).ToList()) f.Dispose(); }));
+        ui?.Join(10000);
         StopServer();
-        Registry.LocalMachine.DeleteSubKeyTree(Apps, false);
+        Form1.countProgress = 0;
+        Registry.LocalMachine.DeleteSubKeyTree(Base, false);
         Directory.Delete(root, true);
     }
 
-    static string Setup(string app, string version) =>
-        Path.Combine(Path.GetDirectoryName(typeof(AppCentralNetTests).Assembly.Location), "setups", app + "-" + version, "Setup.exe");
+    static string Setup(string app, string version) => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "setups", app + "-" + version, "Setup.exe");
 
-    // An app as the server describes it in interface-app.xml: one <version> per (version, region).
+    // An app on the server: interface-app.xml with one <version> per (version, region), appPic.png and the setups.
     void Publish(string app, params (string version, string region)[] versions)
     {
         string dir = Path.Combine(srv, app);
@@ -54,20 +73,20 @@ public class AppCentralNetTests : IDisposable
             File.Copy(Setup(app, v.version), Path.Combine(dir, v.version, app + "-setup.exe"), true);
         }
         using (var bmp = new System.Drawing.Bitmap(8, 8)) bmp.Save(Path.Combine(dir, "appPic.png"), System.Drawing.Imaging.ImageFormat.Png);
-        File.WriteAllText(Path.Combine(dir, "interface-app.xml"), "<app name=\"" + app + "\"><publicInfo>"
-            + "<name language=\"en-US\" val=\"" + app + " EN\"/><name language=\"zh-CHS\" val=\"" + app + " ZH\"/>"
-            + "<appAbout language=\"en-US\">About " + app + "</appAbout><appAbout language=\"zh-CHS\">ZH " + app + "</appAbout></publicInfo>"
-            + string.Concat(versions.Select(v => "<version val=\"" + v.version + "\"><region val=\"" + v.region + "\"/>"
+        File.WriteAllText(Path.Combine(dir, "interface-app.xml"), "<app name='" + app + "'><publicInfo>"
+            + "<name language='en-US' val='" + app + " EN'/><name language='zh-CHS' val='" + app + " ZH'/>"
+            + "<appAbout language='en-US'>About " + app + "</appAbout><appAbout language='zh-CHS'>ZH " + app + "</appAbout></publicInfo>"
+            + string.Concat(versions.Select(v => "<version val='" + v.version + "'><region val='" + v.region + "'/>"
                 + "<relative_storeDownLoadURL>" + v.version + "/" + app + "-setup.exe</relative_storeDownLoadURL>"
                 + "<relative_updateURL>" + v.version + "/" + app + "-setup.exe</relative_updateURL>"
-                + "<versionUpdateDetail language=\"en-US\">Notes " + v.version + "</versionUpdateDetail>"
-                + "<versionUpdateDetail language=\"zh-CHS\">ZH " + v.version + "</versionUpdateDetail>"
-                + "<device val=\"MindWave\"/></version>")) + "</app>");
+                + "<versionUpdateDetail language='en-US'>Notes " + v.version + "</versionUpdateDetail>"
+                + "<versionUpdateDetail language='zh-CHS'>ZH " + v.version + "</versionUpdateDetail>"
+                + "<device val='MindWave'/></version>")) + "</app>");
     }
 
     void StartServer()
     {
-        server = Process.Start(new ProcessStartInfo("python3", "-m http.server 80 --bind " + Host + " --directory \"" + Path.Combine(root, "srv") + "\"")
+        server = Process.Start(new ProcessStartInfo("python3", "-m http.server 80 --bind " + Host + " --directory \"" + root + "\"")
             { UseShellExecute = false, RedirectStandardError = true, RedirectStandardOutput = true });
         server.BeginErrorReadLine();
         server.BeginOutputReadLine();
@@ -84,91 +103,126 @@ public class AppCentralNetTests : IDisposable
 
     static void RunSetup(string app, string version)
     {
-        using (var p = Process.Start(Setup(app, version), "/silent /LANG=en")) p.WaitForExit();
+        using (Process p = Process.Start(Setup(app, version), "/silent /LANG=en")) p.WaitForExit();
+    }
+
+    // Program.Main on its own STA thread; the test drives the window from outside, as its user would.
+    void StartMainWindow()
+    {
+        ui = new Thread(() => typeof(Form1).Assembly.GetType("AppLauncher2.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null));
+        ui.SetApartmentState(ApartmentState.STA);
+        ui.Start();
+        Until(() => (form = OpenForm<Form1>()) != null && form.IsHandleCreated);
+    }
+
+    static T OpenForm<T>(Func<T, bool> which = null) where T : Form
+    {
+        try { return Application.OpenForms.OfType<T>().LastOrDefault(f => f.Visible && (which == null || which(f))); }
+        catch (InvalidOperationException) { return null; }
     }
 
     static void Until(Func<bool> done, int seconds = 30)
     {
-        for (var sw = Stopwatch.StartNew(); !done(); Thread.Sleep(100))
+        for (Stopwatch sw = Stopwatch.StartNew(); !done(); Thread.Sleep(100))
             Assert.True(sw.Elapsed.TotalSeconds < seconds, "timed out");
     }
 
     T OnUi<T>(Func<T> f) => (T)form.Invoke(f);
-    void OnUi(Action a) => form.Invoke(a);
-    void Click(object target, string handler) =>
-        form.BeginInvoke((Action)(() => target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
+
+    // Clicks as the user does: the control's handler runs on the window's thread, the test goes on.
+    static void Click(Control target, string handler) =>
+        target.BeginInvoke((Action)(() => target.GetType().GetMethod(handler, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
             .Invoke(target, new object[] { target, EventArgs.Empty })));
+
     static T Field<T>(object o, string name) =>
         (T)o.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).GetValue(o);
 
-    // Waits for a message box, answers it with the button and returns its text.
+    // Waits for a message box (on whichever thread shows it), answers it with the button and returns its text.
     static string Answer(string button, int seconds = 30)
     {
         Form box = null;
-        Until(() => { try { box = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "MessageBoxForm" && f.Visible); } catch (InvalidOperationException) { } return box != null; }, seconds);
+        Until(() => (box = OpenForm<Form>(f => f.GetType().Name == "MessageBoxForm")) != null, seconds);
+        string text = Field<string>(box, "msgbox_text");
         box.Invoke((Action)(() => box.Controls.OfType<Button>().First(b => b.Text == button).PerformClick()));
-        Until(() => !box.Visible);
-        return Field<string>(box, "msgbox_text");
+        Until(() => box.IsDisposed || !box.Visible);
+        return text;
     }
 
-    List<AppButton> Buttons() => OnUi(() => Field<List<AppButton>>(form, "appButtonList").ToList());
+    static string Text(string key) => AppStoreControl.getResource().GetString(key);
+
+    List<AppButton> Buttons() => OnUi(() => form.Controls.OfType<AppButton>().ToList());
+
+    // Mono keeps the registry values a process has read: what other processes wrote is read from Mono's file.
+    static string OnDisk(string key) => File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("MONO_REGISTRY_PATH"),
+        "LocalMachine", (Base + @"\" + key).ToLowerInvariant().Replace('\\', '/'), "values.xml"));
 
     [Fact]
-    public void AppStore_ListsTheRegionsApps_InstallsTheSelected_RefusesAnInstalledOne()
+    public void AppStore_ListsTheRegionsApps_SelectAllNone_InstallsTheSelected_RefusesAnInstalledOne()
     {
-        Publish("appa", ("1.0.0", "US/EU"));
-        Publish("appb", ("1.0.0", "US/EU"));
+        foreach (string app in new[] { "appa", "appb", "appd" }) Publish(app, ("1.0.0", "US/EU"));
         Publish("appc", ("1.0.0", "China"));
-        Publish("appd", ("1.0.0", "US/EU"));
         File.WriteAllText(Path.Combine(srv, "interfaceForAllApps.xml"), "<apps>"
             + string.Concat("appa appb appc appd".Split(' ').Select(a => "<app>http://" + Host + "/betatest/" + a + "/</app>")) + "</apps>");
         RunSetup("appd", "1.0.0");
-        StartServer();
-        form = AppCentralFixture.StartForm1();
+        StartMainWindow();
 
         Click(form, "browseappsPicture_Click");
-        Until(() => OnUi(() => Field<AppStoreControl>(form, "storeControl")) != null);
+        AppStoreForm store = null;
+        Until(() => (store = OpenForm<AppStoreForm>()) != null && OnUi(() => Field<List<AppStoreItemPanel>>(store, "itemPanelList").Count) == 3);
         AppStoreControl control = OnUi(() => Field<AppStoreControl>(form, "storeControl"));
-        AppStoreForm store = control.getAppStoreForm();
-        var models = Field<List<AppStoreItemModel>>(control.getAppStoreModel(), "appItemModelListOnShow");
-        Until(() => OnUi(() => Field<List<AppStoreItemPanel>>(store, "itemPanelList").Count) == 3);
+        List<AppStoreItemModel> models = Field<List<AppStoreItemModel>>(control.getAppStoreModel(), "appItemModelListOnShow");
         Assert.Equal(new[] { "appa", "appb", "appd" }, models.Select(m => m.getAppItemDataBean().getAppID()));
         AppItemDataBean a = models[0].getAppItemDataBean();
         Assert.Equal(("appa EN", "About appa", "MindWave"), (a.getAppName(), a.getAppIntroduce(), a.getSupportingDevice().Single()));
         Assert.NotNull(models[0].iconImage);
 
-        OnUi(() => store.selectAll());
-        Assert.Equal(3, OnUi(() => store.getSelectedAppGUIDs()).Count);
-        OnUi(() => store.unSelectAll());
-        Assert.Empty(OnUi(() => store.getSelectedAppGUIDs()));
-        OnUi(() => store.selectAll());
+        Click(store, "selectAllBut_Click");
+        Until(() => OnUi(() => store.getSelectedAppGUIDs().Count) == 3);
+        Click(store, "unselectAllBut_Click");
+        Until(() => OnUi(() => store.getSelectedAppGUIDs().Count) == 0);
+        Click(store, "selectAllBut_Click");
         Click(store, "downloadSelectedBut_Click");
         Answer("OK");
         Assert.StartsWith("appd", Answer("OK"));
         Until(() => Buttons().Count == 3, 60);
         Assert.Equal(new[] { "appa", "appb", "appd" }, Buttons().Select(b => b.appName).OrderBy(n => n));
-        Assert.NotNull(Registry.LocalMachine.OpenSubKey(Apps + @"\appb"));
+        Assert.Contains(">1.0.0<", OnDisk(@"apps\appb"));
+        Assert.False(control.checkIsHaveDownloading());
     }
 
     [Fact]
-    public void AppUpdate_ShowsTheNewerVersionsNotes_InstallsTheNewest_ThenHasNoUpdates()
+    public void AppStore_ServerDown_SaysNoNetwork()
+    {
+        StartMainWindow();
+        Click(form, "browseappsPicture_Click");
+        Assert.StartsWith(Text("AppStoreInitNoNet"), Answer("OK"));
+    }
+
+    [Fact]
+    public void AppUpdate_NoUpdatesAtTheNewest_ThenTheNewerVersionsNotes_InstallsTheNewest()
     {
         RunSetup("appu", "1.0.0");
-        Publish("appu", ("1.0.0", "US/EU"), ("1.5.0", "US/EU"), ("2.0.0", "US/EU"), ("3.0.0", "China"));
+        Publish("appu", ("1.0.0", "US/EU"));
         StartServer();
-        form = AppCentralFixture.StartForm1();
+        StartMainWindow();
+        AppButton button = Buttons().Single();
 
-        Click(Buttons().Single(), "updateToolStripMenuItem_Click_1");
-        Until(() => OnUi(() => Application.OpenForms.OfType<infoForm>().Any(f => Field<Button>(f, "button1").Enabled)));
-        infoForm info = OnUi(() => Application.OpenForms.OfType<infoForm>().Single());
+        Click(button, "updateToolStripMenuItem_Click_1");
+        infoForm info = null;
+        Until(() => (info = OpenForm<infoForm>()) != null && OnUi(() => Field<TextBox>(info, "textBox1").Text) == Text("NoUpdates"));
+        Assert.False(OnUi(() => Field<Button>(info, "button1").Enabled));
+        Click(info, "button2_Click");
+
+        Publish("appu", ("1.0.0", "US/EU"), ("1.5.0", "US/EU"), ("2.0.0", "US/EU"), ("3.0.0", "China"));
+        Click(button, "updateToolStripMenuItem_Click_1");
+        Until(() => (info = OpenForm<infoForm>()) != null && OnUi(() => Field<Button>(info, "button1").Enabled));
         Assert.Equal("Notes 2.0.0\r\n\r\nNotes 1.5.0\r\n\r\n", OnUi(() => Field<TextBox>(info, "textBox1").Text));
         Click(info, "button1_Click");
-        Assert.Equal(LauncherResources.Installing, Answer("OK", 150));
-        Until(() => Buttons().Count == 1 && Buttons()[0].version == "2.0.0");
-        Assert.Equal("2.0.0", Registry.LocalMachine.OpenSubKey(Apps + @"\appu").GetValue("installVersion"));
-
-        Click(Buttons().Single(), "updateToolStripMenuItem_Click_1");
-        Until(() => OnUi(() => Application.OpenForms.OfType<infoForm>().Any(f => Field<TextBox>(f, "textBox1").Text == LauncherResources.NoUpdates)));
+        Until(() => OnUi(() => Field<ProgressBar>(button, "appProgressBar").Value) == 10);
+        Assert.Equal(Text("Installing"), Answer("OK", 150));
+        Until(() => Buttons().Count == 1 && Buttons()[0] != button);
+        Assert.Contains(">2.0.0<", OnDisk(@"apps\appu"));
+        Assert.Equal(0, Form1.countProgress);
     }
 
     [Fact]
@@ -177,22 +231,21 @@ public class AppCentralNetTests : IDisposable
         Directory.CreateDirectory(Path.Combine(srv, "AppCentral", "2.0.0"));
         File.Copy(Setup("AppCentral", "2.0.0"), Path.Combine(srv, "AppCentral", "2.0.0", "AppCentral-Setup.exe"));
         File.WriteAllText(Path.Combine(srv, "AppCentral", "latest.txt"), "2.0.0\n");
-        RegistryKey appCentral = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\RalvoVia, Inc.\AppCentral");
         appCentral.SetValue("installVersion", "2.0.0");
         StartServer();
-        form = AppCentralFixture.StartForm1();
+        StartMainWindow();
 
         Click(form, "updatePicture_Click");
-        Assert.Equal(LauncherResources.NoUpdates, Answer("OK"));
+        Assert.Equal(Text("NoUpdates"), Answer("OK"));
         StopServer();
         Click(form, "updatePicture_Click");
-        Assert.Equal(LauncherResources.NoInternet, Answer("OK"));
+        Assert.Equal(Text("NoInternet"), Answer("OK"));
 
         appCentral.SetValue("installVersion", "1.0.0");
         StartServer();
         Click(form, "updatePicture_Click");
-        Until(() => OnUi(() => Application.OpenForms.OfType<ProgressForm>().Any()));
-        Until(() => form.IsDisposed || !OnUi(() => form.Visible), 150);
-        Assert.Equal("2.0.0", appCentral.GetValue("installVersion"));
+        Until(() => OpenForm<ProgressForm>(f => Field<string>(f, "updateURL") != null) != null);
+        Until(() => form.IsDisposed, 150);
+        Assert.Contains(">2.0.0<", OnDisk("AppCentral"));
     }
 }

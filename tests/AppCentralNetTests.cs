@@ -164,6 +164,7 @@ public class AppCentralNetTests : IDisposable
         File.WriteAllText(Path.Combine(srv, "interfaceForAllApps.xml"), "<apps>"
             + string.Concat("appa appb appc appd".Split(' ').Select(a => "<app>http://" + Host + "/betatest/" + a + "/</app>")) + "</apps>");
         RunSetup("appd", "1.0.0");
+        StartServer();
         StartMainWindow();
 
         Click(form, "browseappsPicture_Click");
@@ -187,7 +188,7 @@ public class AppCentralNetTests : IDisposable
         Until(() => Buttons().Count == 3, 60);
         Assert.Equal(new[] { "appa", "appb", "appd" }, Buttons().Select(b => b.appName).OrderBy(n => n));
         Assert.Contains(">1.0.0<", OnDisk(@"apps\appb"));
-        Assert.False(control.checkIsHaveDownloading());
+        Until(() => !control.checkIsHaveDownloading());
     }
 
     [Fact]

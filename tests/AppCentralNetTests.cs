@@ -26,9 +26,11 @@ public class AppCentralNetTests : IDisposable
     Form1 form;
     Thread ui;
 
+    // The same registry and HOME as the main window's tests (set once per process, before the registry is first used).
+    static AppCentralNetTests() => System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AppCentralTests).TypeHandle);
+
     public AppCentralNetTests()
     {
-        RuntimeHelpers_RunClassConstructor();
         srv = Path.Combine(root, "betatest");
         Directory.CreateDirectory(srv);
         Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(root, "data"));
@@ -39,15 +41,10 @@ public class AppCentralNetTests : IDisposable
         appCentral.SetValue("installVersion", "1.0.0");
         foreach (string tool in new[] { "thinkgearinstallpath", "cogniScoreConnectorInstallPath", "mindWaveManagerInstallPath", "documentation" })
             appCentral.SetValue(tool, "/bin/true");
-        appCentral.Flush();
-        Registry.LocalMachine.CreateSubKey(Base + @"\apps").Flush();
+        Registry.LocalMachine.CreateSubKey(Base + @"\apps");
         Registry.CurrentUser.CreateSubKey(@"Control Panel\International\Geo").SetValue("Nation", "244");
         Form1.countProgress = 0;
     }
-
-    // The same registry and HOME as the main window's tests (set once per process, before the registry is first used).
-    static void RuntimeHelpers_RunClassConstructor() =>
-        System.Runtime.CompilerServices.RuntimeHelpers.RunClassConstructor(typeof(AppCentralTests).TypeHandle);
 
     public void Dispose()
     {
@@ -247,6 +244,6 @@ public class AppCentralNetTests : IDisposable
         Click(form, "updatePicture_Click");
         Until(() => OpenForm<ProgressForm>(f => Field<string>(f, "updateURL") != null) != null);
         Until(() => form.IsDisposed, 150);
-        Assert.Contains(">2.0.0<", OnDisk("AppCentral"));
+        Until(() => OnDisk("AppCentral").Contains(">2.0.0<"));
     }
 }

@@ -106,10 +106,11 @@ public class AppCentralNetTests : IDisposable
     // Program.Main on its own STA thread; the test drives the window from outside, as its user would.
     void StartMainWindow()
     {
+        List<Form1> before = Application.OpenForms.OfType<Form1>().ToList();
         ui = new Thread(() => typeof(Form1).Assembly.GetType("AppLauncher2.Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null));
         ui.SetApartmentState(ApartmentState.STA);
         ui.Start();
-        Until(() => (form = OpenForm<Form1>()) != null && form.IsHandleCreated);
+        Until(() => (form = OpenForm<Form1>(f => !before.Contains(f))) != null && form.IsHandleCreated);
     }
 
     static T OpenForm<T>(Func<T, bool> which = null) where T : Form

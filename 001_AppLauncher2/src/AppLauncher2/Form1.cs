@@ -358,7 +358,7 @@ namespace AppLauncher2
             {
                 NetworkInterface.GetIsNetworkAvailable();
                 
-                TcpClient nClient = new TcpClient("www.google.com", 80);
+                TcpClient nClient = new TcpClient(System.Configuration.ConfigurationManager.AppSettings["InternetCheckHost"], 80);
                 nClient.Close();
                 
                 
@@ -382,7 +382,7 @@ namespace AppLauncher2
             Version remoteVersion = new Version();
 
             //获得原始Path url
-            String URL = "http://download.example/betatest/AppCentral";
+            String URL = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "AppCentral";
 
             String VersionURL = URL + "/latest.txt";
             Console.WriteLine("VersionURL is " + VersionURL);
@@ -403,6 +403,7 @@ namespace AppLauncher2
                         {
                             progressForm.AppCentralDownloadThreadEnable = false;
                             progressForm.CloseForm();
+                            countProgress--;
                             MessageBox.Show((String)LauncherResources.GetObject("NoUpdates"),
                                                   LauncherResources.GetObject("Attention").ToString(),
                                                          MessageBoxButtons.OK,
@@ -414,7 +415,7 @@ namespace AppLauncher2
                         {
                            closeProgress() ;
                             
-                            URL = "http://download.example/betatest/AppCentral/" + remoteVersion + "/AppCentral-Setup.exe";
+                            URL = System.Configuration.ConfigurationManager.AppSettings["UpdateServer"] + "AppCentral/" + remoteVersion + "/AppCentral-Setup.exe";
                            ProgressForm updateForm = new ProgressForm(URL,this);
                            Console.WriteLine("updateForm.pictureBox1.Visible.ToString()");
                            updateForm.ShowDialog();

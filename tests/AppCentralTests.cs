@@ -196,13 +196,13 @@ public class AppCentralTests : IDisposable
             Assert.Equal(new[] { "alpha", "gamma" }, Buttons(form).Select(b => b.appName));
             Assert.DoesNotContain("unins-alpha /verysilent", File.ReadAllLines(Log));
             Logged("unins-beta /verysilent");
-            // while its update downloads: Yes stops the download (one download less) and uninstalls it
+            // while its update downloads: Yes stops the download (its thread then counts it off) and uninstalls it
             AppButton alpha = Button(form, "alpha");
             alpha.AppDownloadThreadEnable = true;
             Form1.countProgress = 1;
             Answer("Yes");
             Field<ToolStripMenuItem>(alpha, "uninstallToolStripMenuItem").PerformClick();
-            Assert.Equal(0, Form1.countProgress);
+            Assert.Equal(1, Form1.countProgress);
             Assert.False(alpha.AppDownloadThreadEnable);
             Assert.Equal(new[] { "gamma" }, Buttons(form).Select(b => b.appName));
             Logged("unins-alpha /verysilent");
@@ -226,6 +226,10 @@ public class AppCentralTests : IDisposable
         WithMainWindow(form =>
         {
             Form1.countProgress = 1;
+            // a second update is refused while the download runs, and leaves the count as it was
+            Answer("OK");
+            Field<ToolStripMenuItem>(Button(form, "alpha"), "updateToolStripMenuItem").PerformClick();
+            Assert.Equal(1, Form1.countProgress);
             Answer("No");
             form.Close();
             Assert.False(form.IsDisposed);

@@ -135,6 +135,7 @@ public class CogniScoreServerTests : IDisposable
     {
         StartServer();
         Assert.Equal("{\"error\":\"BadRequestFormat\"}", Send("{\"method\":"));
+        Assert.Equal("{\"error\":\"BadRequestFormat\"}", Send("\n"));
         Assert.Equal("{\"error\":\"UnknownMethod\"}", Send("{\"method\":\"Invalid\",\"appKey\":\"k1\"}"));
         Assert.Equal("{\"error\":\"UnknownMethod\"}", Send("{\"method\":\"Dance\",\"appKey\":\"k1\"}"));
     }

@@ -30,7 +30,11 @@ namespace Jayrock.Json.Conversion
             try
             {
                 using (JsonTextReader reader = new JsonTextReader(new StringReader(text)))
+                {
+                    if (!reader.Read())
+                        throw new JsonException("The text holds no JSON value.", null);
                     return JsonSerializer.Create(settings).Deserialize(reader, type);
+                }
             }
             catch (Newtonsoft.Json.JsonException e)
             {

@@ -487,7 +487,6 @@ namespace AppLauncher2
                     }
                     catch
                     {
-                        Form1.countProgress--;
                         inForm.Close();//如果validate网络失败，把form关掉，并且告知用户internet失败
                         MessageBox.Show(LauncherResources.NoInternet, LauncherResources.Attention.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);//如果不能，告知用户
                     }
@@ -495,7 +494,6 @@ namespace AppLauncher2
             }
             else
             {
-                Form1.countProgress--;
                 MessageBox.Show(LauncherResources.WaitToDownLoad, LauncherResources.Attention.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
             }
         }
@@ -513,7 +511,6 @@ namespace AppLauncher2
                 if (boolresult == DialogResult.Yes)
                 {
                     AppDownloadThreadEnable = false;
-                    Form1.countProgress--;
                     Console.WriteLine("又建议fgs");
                     form.DeleteButton(this);
                     Console.WriteLine("又建议+++++=");
@@ -821,7 +818,6 @@ namespace AppLauncher2
 
             AppDownloadThreadEnable = false;
             appProgressBar.Visible = false;
-            Form1.countProgress--;
 
             this.Enabled = true;
             Try.Visible = false;

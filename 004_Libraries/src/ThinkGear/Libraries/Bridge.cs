@@ -525,7 +525,7 @@ namespace ThinkGear.Libraries {
 							// If socket were broken (e.g. remote process killed), Write() should throw a
 							// System.IO.IOException as well.
 							stream.Write(new byte[] { 0x0D }, 0, 1);
-					} catch(SocketException) {					
+					} catch(Exception ex) when (ex is SocketException || ex is System.IO.IOException) {
 						continue;
 					}
 				}

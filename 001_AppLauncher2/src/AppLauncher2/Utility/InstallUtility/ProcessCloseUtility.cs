@@ -9,7 +9,7 @@ namespace AppLauncher2.Utility.InstallUtility
     {
         public static bool closeProcess(String processName)
         {
-            Process[] processes = Process.GetProcesses();
+            Process[] processes = Process.GetProcessesByName(processName);
             for (int i = 0; i < processes.Length; i++)
             {
                 if (processes[i].ProcessName == processName)

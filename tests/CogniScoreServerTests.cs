@@ -141,6 +141,40 @@ public class CogniScoreServerTests : IDisposable
     }
 
     [Fact]
+    public void LongAndBackToBackRequestsAreEachAnswered()
+    {
+        StartServer();
+        Assert.Equal("{\"status\":\"Ok\"}", Send(AppInfo.Replace("Win once", new string('x', 2000))));
+        Assert.Equal(2000, server.applications["k1"].appTasks["Win"].description.Length);
+        Assert.Equal("{\"status\":\"Ok\"}", Send("{\"method\":\"Identify\",\"appKey\":\"k1\"}\n{\"method\":\"Identify\",\"appKey\":\"k2\"}"));
+        Assert.Equal("{\"status\":\"NeedInfo\"}", Send(""));
+    }
+
+    [Fact]
+    public void ClientsThatResetLeaveTheServerServing()
+    {
+        StartServer();
+        Assert.True(WaitFor(() => Count("ClientConnected") == 1));
+        client.LingerState = new LingerOption(true, 0);
+        client.GetStream().Write(Encoding.UTF8.GetBytes(AppInfo), 0, AppInfo.Length);
+        client.Close();
+        new TcpClient("127.0.0.1", 23854) { LingerState = new LingerOption(true, 0) }.Close();
+        Thread.Sleep(1500);
+        client = new TcpClient("127.0.0.1", 23854) { ReceiveTimeout = 5000 };
+        Assert.Equal("{\"status\":\"NeedInfo\"}", Send("{\"method\":\"Identify\",\"appKey\":\"k2\"}"));
+    }
+
+    [Fact]
+    public void AnUnreadableDataFileIsKeptAside()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(DataXml));
+        File.WriteAllText(DataXml, "<ArrayOfApplication><Application>");
+        StartServer();
+        Assert.Equal("{\"status\":\"Ok\"}", Send(AppInfo));
+        Assert.Equal("<ArrayOfApplication><Application>", File.ReadAllText(DataXml + ".bak"));
+    }
+
+    [Fact]
     public void SavedAppsComeBackOnTheNextStart()
     {
         StartServer();

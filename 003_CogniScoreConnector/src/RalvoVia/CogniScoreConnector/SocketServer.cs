@@ -34,6 +34,7 @@ namespace RalvoVia.CogniScoreConnector
         private TcpClient[] clients;                //It only allows 1 client at a time for now.
         private IPEndPoint serverInfo;
         private byte[] policyFile;
+        private string pending = "";                //Text read from the client and not yet handled
 
         private UTF8Encoding utf8Encoding;          //Used to convert between string and utf8 byte array
         private UnicodeEncoding unicodeEncoding;
@@ -91,6 +92,10 @@ namespace RalvoVia.CogniScoreConnector
                 catch (InvalidOperationException e)
                 {
                     Console.WriteLine(e.Message);
+
+                    //Keep the unreadable file, the next save writes a new data.xml
+                    reader.Close();
+                    File.Copy(applicationDataPath, applicationDataPath + ".bak", true);
                 }
                 reader.Close();
             }
@@ -141,9 +146,18 @@ namespace RalvoVia.CogniScoreConnector
                 if (server.Pending())
                 {
                     clients[0] = server.AcceptTcpClient();
+                    pending = "";
 
-                    IPEndPoint clientEndPoint = (IPEndPoint)clients[0].Client.RemoteEndPoint;
-                    Console.WriteLine("Client connected from " + clientEndPoint.Address + ":" + clientEndPoint.Port);
+                    try
+                    {
+                        IPEndPoint clientEndPoint = (IPEndPoint)clients[0].Client.RemoteEndPoint;
+                        Console.WriteLine("Client connected from " + clientEndPoint.Address + ":" + clientEndPoint.Port);
+                    }
+                    catch (SocketException e)
+                    {
+                        //The client has already reset the connection
+                        Console.WriteLine(e.Message);
+                    }
 
                     ClientConnected(this, new ClientEventArgs(clients[0]));
                 }
@@ -154,12 +168,29 @@ namespace RalvoVia.CogniScoreConnector
                     {
                         NetworkStream s = c.GetStream();
 
-                        if (s.DataAvailable)
+                        if (s.DataAvailable || pending.Length > 0)
                         {
                             //Read everything and convert it to an ASCII string
                             byte[] msg = new byte[1024];
-                            int k = s.Read(msg, 0, 1024);
-                            string sMsg = Encoding.ASCII.GetString(msg, 0, k).Trim();
+                            try
+                            {
+                                while (s.DataAvailable)
+                                {
+                                    int k = s.Read(msg, 0, 1024);
+                                    pending += Encoding.ASCII.GetString(msg, 0, k);
+                                }
+                            }
+                            catch (Exception e) when (e is IOException || e is ObjectDisposedException)
+                            {
+                                //The client reset the connection or the disconnect thread closed it
+                                Console.WriteLine(e.Message);
+                                continue;
+                            }
+
+                            //One request at a time: a request after the first JSON object waits for the next pass
+                            int length = RequestLength(pending);
+                            string sMsg = pending.Substring(0, length).Trim();
+                            pending = pending.IndexOf('{', length) < 0 ? "" : pending.Substring(length);
 
                             /*If it contains a policy file request*/
                             if (sMsg.Contains("<policy-file-request/>"))
@@ -412,6 +443,32 @@ namespace RalvoVia.CogniScoreConnector
             enableDisconnectThread = false;
         }
 
+        /// <summary>
+        /// Length of the first request in the text: up to the end of its first JSON object, or all of it
+        /// </summary>
+        private static int RequestLength(string text)
+        {
+            int depth = 0;
+            bool inString = false;
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (inString)
+                {
+                    if (text[i] == '\\')
+                        i++;
+                    else if (text[i] == '"')
+                        inString = false;
+                }
+                else if (text[i] == '"')
+                    inString = true;
+                else if (text[i] == '{')
+                    depth++;
+                else if (text[i] == '}' && --depth == 0)
+                    return i + 1;
+            }
+            return text.Length;
+        }
+
         private void WriteErrorToStream(NetworkStream s, ErrorResponse.ErrorTypes e)
         {
             string output = JsonConvert.ExportToString(new ErrorResponse(e));
@@ -431,7 +488,7 @@ namespace RalvoVia.CogniScoreConnector
             {
                 s.Write(buf, 0, buf.Length);
             }
-            catch (ObjectDisposedException e)
+            catch (Exception e) when (e is ObjectDisposedException || e is IOException)
             {
                 Console.WriteLine(e.Message);
                 return;

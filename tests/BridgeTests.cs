@@ -118,6 +118,11 @@ public class BridgeTests : IDisposable
         Connect();
         Assert.Equal(new byte[] { 0xAA, 0xAA, 0x02, 0xC8 }, Receive(b => b.Length >= 4).Take(4));
         WaitFor("HeadsetConnectionError ScanError");
+        // Text that is no configuration leaves the client's commands handled.
+        foreach (string text in new[] { "hello", "null" }) {
+            Send(text);
+            Thread.Sleep(500);
+        }
         Send("{\"enableRawOutput\":false,\"format\":\"Json\"}");
         Receive(b => Text(b).Contains("}\r{\"poorSignalLevel\":200}\r"));
     }
@@ -160,6 +165,12 @@ public class BridgeTests : IDisposable
         bridge.Stop();
         WaitFor("ServerStopped");
         Assert.Throws<SocketException>(() => new TcpClient(Bridge.DEFAULT_HOST, Bridge.DEFAULT_PORT));
+
+        // Started again, it tracks clients and the headset again.
+        lock (events) events.Clear();
+        bridge.Start(Bridge.DEFAULT_HOST, Bridge.DEFAULT_PORT);
+        Connect();
+        WaitFor("HeadsetConnected");
     }
 
 }

@@ -156,6 +156,7 @@ namespace RalvoVia.ThinkGear
         void Scan(string[] portNames)
         {
             scanning = true;
+            closed = false;
             foreach (string portName in portNames) {
                 if (closed) break;
                 DeviceValidating(this, new ConnectionEventArgs { Connection = new SerialPort(portName) });

@@ -505,7 +505,9 @@ namespace ThinkGear.Libraries {
 			}
 
 			// For now we just broadcast to all clients.
-			TcpClient[] myClients = clients.ToArray();
+			TcpClient[] myClients;
+			lock (clients)
+				myClients = clients.ToArray();
 			foreach(TcpClient client in myClients) {
 				// Skip null or disconnected clients..
 				if (client == null || !client.Connected)
@@ -562,7 +564,11 @@ namespace ThinkGear.Libraries {
 		// Bridge start/stop.
 		public void Start(string address, int port)
 		{
-			// Start up server and client thread management.
+			// Start up server and client thread management, also after a Stop.
+			enableClientConnect = true;
+			enableClientTransmit = true;
+			enableClientReceive = true;
+			enableHeadsetConnect = true;
 			this.address = IPAddress.Parse(address);
 			server = new TcpListener(this.address, port);
 			server.Start();
@@ -620,6 +626,8 @@ namespace ThinkGear.Libraries {
 				client.Close();
 				OnClientDisconnected(client);
 			}
+			lock (clients)
+				clients.Clear();
 
 			// Clean up server connection.
 			server.Stop();
@@ -755,15 +763,16 @@ namespace ThinkGear.Libraries {
 
 					// Read anything and reconfigure.
 					if (stream.DataAvailable) {
+						int count;
 						try {
-							stream.Read(receiveBuffer, 0, receiveBuffer.Length);
+							count = stream.Read(receiveBuffer, 0, receiveBuffer.Length);
 						} catch (Exception) {
 							// Disconnect or something, let waiting thread take care of any
 							// cleanup.
 							continue;
 						}
 
-						string rawMsg = System.Text.Encoding.UTF8.GetString(receiveBuffer).Trim();
+						string rawMsg = System.Text.Encoding.UTF8.GetString(receiveBuffer, 0, count).Trim();
 						if (rawMsg.Contains("<policy-file-request/>")) {
 							// Write the crossdomain response
 							try {
@@ -774,8 +783,15 @@ namespace ThinkGear.Libraries {
 								continue;
 							}
 						} else {
-							ClientConfiguration newConfig = JsonConvert.Import(typeof(ClientConfiguration), rawMsg) as ClientConfiguration;
-							ReconfigureOutput(newConfig);
+							ClientConfiguration newConfig;
+							try {
+								newConfig = JsonConvert.Import(typeof(ClientConfiguration), rawMsg) as ClientConfiguration;
+							} catch (Jayrock.Json.JsonException) {
+								// Not a configuration, keep the current one.
+								continue;
+							}
+							if (newConfig != null)
+								ReconfigureOutput(newConfig);
 						}
 					}
 				}

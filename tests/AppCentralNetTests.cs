@@ -190,6 +190,24 @@ public class AppCentralNetTests : IDisposable
     }
 
     [Fact]
+    public void AppStore_ASetupMissing_SaysSorry_EndsItsDownload()
+    {
+        Publish("appx", ("1.0.0", "US/EU")); // no stand-in setup for appx: its download is not found
+        File.WriteAllText(Path.Combine(srv, "interfaceForAllApps.xml"), "<apps><app>http://" + Host + "/betatest/appx/</app></apps>");
+        StartServer();
+        StartMainWindow();
+        Click(form, "browseappsPicture_Click");
+        AppStoreForm store = null;
+        Until(() => (store = OpenForm<AppStoreForm>()) != null && OnUi(() => Field<List<AppStoreItemPanel>>(store, "itemPanelList").Count) == 1);
+        AppStoreItemPanel panel = OnUi(() => Field<List<AppStoreItemPanel>>(store, "itemPanelList")[0]);
+        Click(store, "selectAllBut_Click");
+        Click(store, "downloadSelectedBut_Click");
+        Answer("OK");
+        Assert.StartsWith(Text("AppStoreSorry"), Answer("OK"));
+        Until(() => OnUi(() => !panel.getDownloadProgressBar().Visible && !panel.getIsSelected()));
+    }
+
+    [Fact]
     public void AppStore_ServerDown_SaysNoNetwork()
     {
         StartMainWindow();
@@ -222,6 +240,28 @@ public class AppCentralNetTests : IDisposable
         Until(() => Buttons().Count == 1 && Buttons()[0] != button);
         Assert.Contains(">2.0.0<", OnDisk(@"apps\appu"));
         Assert.Equal(0, Form1.countProgress);
+    }
+
+    [Fact]
+    public void AppUpdate_AnAbsoluteUpdateURLIsTaken_AnUnreadableListSaysNoUpdates()
+    {
+        RunSetup("appu", "1.0.0");
+        Publish("appu", ("2.0.0", "US/EU"));
+        string xml = Path.Combine(srv, "appu", "interface-app.xml"), url = "http://" + Host + "/betatest/appu/2.0.0/appu-setup.exe";
+        File.WriteAllText(xml, File.ReadAllText(xml).Replace("<relative_updateURL>2.0.0/appu-setup.exe</relative_updateURL>", "<updateURL>" + url + "</updateURL>"));
+        StartServer();
+        StartMainWindow();
+        AppButton button = Buttons().Single();
+
+        Click(button, "updateToolStripMenuItem_Click_1");
+        infoForm info = null, first;
+        Until(() => (info = OpenForm<infoForm>()) != null && OnUi(() => Field<Button>(info, "button1").Enabled));
+        Assert.Equal(url, Field<string>(info, "updateURL"));
+        Click(first = info, "button2_Click");
+
+        File.WriteAllText(xml, "not xml");
+        Click(button, "updateToolStripMenuItem_Click_1");
+        Until(() => (info = OpenForm<infoForm>(f => f != first)) != null && OnUi(() => Field<TextBox>(info, "textBox1").Text) == Text("NoUpdates"));
     }
 
     [Fact]

@@ -128,7 +128,13 @@ namespace AppLauncher2
         /// </summary>
         private void showUpdateInfo()
         {
-            ChangeTextBoxeInfo(getUpdateInfo());
+            try
+            {
+                ChangeTextBoxeInfo(getUpdateInfo());
+            }
+            catch (InvalidOperationException) // The form was closed before the updates came.
+            {
+            }
         }
 
 
@@ -138,8 +144,8 @@ namespace AppLauncher2
         /// of all versions newer than the installed one in the current language and takes the update URL of the highest version.
         /// </summary>
         /// <returns>
-        /// Return the update details when a newer version is found; the "no updates" text when none is found or the server
-        /// cannot be reached; null when the connection is lost.
+        /// Return the update details when a newer version is found; the "no updates" text when none is found, the server
+        /// cannot be reached or its answer cannot be read; null when the connection is lost.
         /// </returns>
         private string getUpdateInfo()
         {   
@@ -197,7 +203,7 @@ namespace AppLauncher2
                                  }
                              else if (appxmlVersion == highestVersion && elementList.Name == "updateURL")
                              {
-                                 updateURL = host + elementList.InnerText;
+                                 updateURL = elementList.InnerText;
                              }
 
                              if (elementList.Name == "versionUpdateDetail" && elementList.GetAttribute("language").Equals(standardLanguage))
@@ -230,6 +236,10 @@ namespace AppLauncher2
                 MessageBox.Show(LauncherResources.GetObject("LostInternet").ToString(), LauncherResources.GetObject("Attention").ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
                 return null;
             }           
+            catch (Exception parseEx) when (parseEx is System.Xml.XmlException || parseEx is FormatException || parseEx is ArgumentException || parseEx is OverflowException)
+            {
+                return (string)LauncherResources.GetObject("NoUpdates");
+            }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace Utility.LanguageUtility
         {
             RegistryKey HKLM = Registry.LocalMachine;
             RegistryKey software = HKLM.OpenSubKey(@"SOFTWARE\RalvoVia, Inc.\AppCentral");
-            string installLanguage = software.GetValue("AppCentralLanguage").ToString();
+            string installLanguage = software?.GetValue("AppCentralLanguage")?.ToString() ?? "en";
 
             return installLanguage;
         }

@@ -141,6 +141,13 @@ namespace Utility.Net
                                 + (string)launcherResources.GetObject("AppStoreDownloadError") + "\nThe below is the inner detail: \n"
                                 +outerE.Message+"\n"+outerE.GetType()
                                 );
+
+                DownloadMessage failMsg = new DownloadMessage();
+                failMsg.putIsSuccessful(false);
+                foreach (IDownloadListener i in downloadListenerList)
+                {
+                    i.beToldDownloadInfo(failMsg);
+                }
             }
 
             TimeSpan t_3 = new System.TimeSpan(DateTime.Now.Ticks);
@@ -151,8 +158,8 @@ namespace Utility.Net
                 request.Abort();
                 request = null;
 
-                response.Close();
                 updateFileSize = response.ContentLength;
+                response.Close();
                 response = null;
 
                 System.Console.WriteLine("The file size for the update is " + updateFileSize);
@@ -224,7 +231,7 @@ namespace Utility.Net
                                         {
                                             IDownloadListener uc;
                                             uc = i;
-                                            double x = (double)totalBytesDownloaded / (double)updateFileSize * 100;//計算文件進度
+                                            double x = updateFileSize > 0 ? (double)totalBytesDownloaded / (double)updateFileSize * 100 : 0;//計算文件進度
                                             DownloadMessage msg = new DownloadMessage();
                                             msg.putDownloadedPercent(x);
 
@@ -314,7 +321,7 @@ namespace Utility.Net
 
 
                 //3-2.如果没有取消，提示下载结束
-                if (isDownloadSuccessful && isGOON)
+                if (isGOON)
                 {
                     DownloadMessage msg = new DownloadMessage();
                     msg.putIsSuccessful(isDownloadSuccessful);

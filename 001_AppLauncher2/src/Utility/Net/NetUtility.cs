@@ -19,26 +19,28 @@ namespace Utility.Net
 
         public static XmlDocument getXmlFromURL(String URL) 
         {
-            WebClient webClient = new WebClient();
-            Stream webClientStream = webClient.OpenRead(new Uri(URL));
-            XmlDocument xmlDoc = new XmlDocument();
-            xmlDoc.XmlResolver = null;
-            xmlDoc.Load(webClientStream);
-            webClientStream.Close();
-            webClientStream.Dispose();
-            webClient.Dispose();
-            return xmlDoc;
+            using (WebClient webClient = new WebClient())
+            using (Stream webClientStream = webClient.OpenRead(new Uri(URL)))
+            {
+                XmlDocument xmlDoc = new XmlDocument();
+                xmlDoc.XmlResolver = null;
+                xmlDoc.Load(webClientStream);
+                webClientStream.Close();
+                return xmlDoc;
+            }
         }
 
         public static Image getImageFromURL(String URL)
         {
-            WebClient webClient = new WebClient();
-            Stream webClientStream = webClient.OpenRead(new Uri(URL));
-            Image image = Image.FromStream(webClientStream);
-            webClientStream.Close();
-            webClientStream.Dispose();
-            webClient.Dispose();
-            return image;
+            using (WebClient webClient = new WebClient())
+            using (Stream webClientStream = webClient.OpenRead(new Uri(URL)))
+            {
+                MemoryStream imageStream = new MemoryStream(); // The image reads this stream as long as it lives: it stays open.
+                webClientStream.CopyTo(imageStream);
+                Image image = Image.FromStream(imageStream);
+                webClientStream.Close();
+                return image;
+            }
         }
 
         public static void downloadFromURLtoLocation(String URL, String saveLocation)
@@ -53,13 +55,14 @@ namespace Utility.Net
             {
                 Console.WriteLine(e.Message);
                 MessageBox.Show("Get response error:" + e.Message);
+                throw;
             }
 
 
             if (myrp != null)
             {
-                myrp.Close();
                 Console.WriteLine("The file size for the update is " + myrp.ContentLength);
+                myrp.Close();
                 long totalDownloadedByte = 0;
 
                 using (WebClient webClient = new WebClient())
@@ -89,11 +92,13 @@ namespace Utility.Net
                             {
                                 Console.WriteLine("Web Exception:" + e.Message);
                                 MessageBox.Show("Web Exception:" + e.Message);
+                                throw;
                             }
                             catch (IOException e)
                             {
                                 Console.WriteLine("lost connection ：" + e.Message);
                                 MessageBox.Show("lost connection:" + e.Message);
+                                throw;
                             }
                             downloadStream.Close();
                         }

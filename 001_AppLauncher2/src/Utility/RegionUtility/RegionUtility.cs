@@ -8,11 +8,13 @@ namespace Utility.RegionUtility
         public static int getRegionNumber()
         {
             RegistryKey CurrentUser = Registry.CurrentUser;
-            RegistryKey RegionSearch = CurrentUser.OpenSubKey(@"Control Panel\International\Geo");
-            int regionNumber;
-            string value = RegionSearch.GetValue("Nation").ToString();
-            regionNumber = int.Parse(value);
-            return regionNumber;
+            using (RegistryKey RegionSearch = CurrentUser.OpenSubKey(@"Control Panel\International\Geo"))
+            {
+                int regionNumber;
+                string value = RegionSearch.GetValue("Nation").ToString();
+                regionNumber = int.Parse(value);
+                return regionNumber;
+            }
         }
 
         public static string getRegionName()

@@ -39,6 +39,9 @@ namespace appStore.Model
         public AppStoreModel(List<AppStoreItemModel> appItemModelListOnShow)
         {
             this.appItemModelListOnShow = appItemModelListOnShow;
+            selectedItemModelList = new List<AppStoreItemModel>();
+            appStoreModelListenerList = new List<IAppStoreModelListener>();
+            installListenerList = new List<IAppStoreInstallListener>();
         }
 
 
@@ -256,7 +259,7 @@ namespace appStore.Model
 
 
 
-            if (downloadThread != null && downloadThread.ThreadState != System.Threading.ThreadState.Stopped)
+            if (downloadThread != null && downloadThread.IsAlive)
             {
 
                 MessageBox.Show((string)LauncherResources.GetObject("AppStoreDownloadNoAgain"));
@@ -348,7 +351,7 @@ namespace appStore.Model
         //返回是否有线程在运行
         public bool checkIsHaveDownloading()
         {
-            if (downloadThread != null && downloadThread.ThreadState != System.Threading.ThreadState.Stopped)
+            if (downloadThread != null && downloadThread.IsAlive)
             {
                 return true;
             }

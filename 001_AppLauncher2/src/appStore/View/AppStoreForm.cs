@@ -378,6 +378,10 @@ namespace appStore.View
 
         private void AppStoreForm_FormClosing(object sender, FormClosingEventArgs e)
         {
+            if (e.CloseReason != CloseReason.UserClosing)
+            {
+                return;
+            }
             e.Cancel = true;
             Visible = false;
         }

@@ -290,6 +290,10 @@ namespace appStore.View
                 {
                     onDownloadSuccessful();
                 }
+                else
+                {
+                    onCancelDownload();
+                }
             }
         }
 

@@ -15,14 +15,15 @@ namespace AppLauncher2.Utility.CheckFileSizeUtility
             if (File.Exists(saveLocation))
             {
                 FileWebRequest createRequest = (FileWebRequest)FileWebRequest.Create(saveLocation);
-                    FileWebResponse fileResp = (FileWebResponse)createRequest.GetResponse();
-
+                using (FileWebResponse fileResp = (FileWebResponse)createRequest.GetResponse())
+                {
                     if (fileResp.ContentLength == updateFileSize)
                     {
                         return true;
                     }
 
                     fileResp.Close();
+                }
             }
             return false;
         }

@@ -29,6 +29,7 @@ namespace AppLauncher2.Utility.InstallAppCentralUtility
 			process.StartInfo.FileName = setSaveLocation();
 			process.StartInfo.Arguments = " /silent /LANG=" + installLanguage + " /DIR=\"" + AppCentralPath.getAppCentralPath() + "\"";
             process.Start();
+            process.Dispose();
 		}
 	}
 }

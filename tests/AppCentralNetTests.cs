@@ -212,6 +212,14 @@ public class AppCentralNetTests : IDisposable
         Assert.False(OnUi(() => Field<Button>(info, "button1").Enabled));
         Click(info, "button2_Click");
 
+        // a newer version whose setup the server lacks: the message, and the download is counted off
+        Publish("appu", ("1.0.0", "US/EU"), ("1.5.0", "US/EU"));
+        Click(button, "updateToolStripMenuItem_Click_1");
+        Until(() => (info = OpenForm<infoForm>()) != null && OnUi(() => Field<Button>(info, "button1").Enabled));
+        Click(info, "button1_Click");
+        Assert.Equal(Text("NoInternet"), Answer("OK"));
+        Until(() => Form1.countProgress == 0 && !button.AppDownloadThreadEnable);
+
         Publish("appu", ("1.0.0", "US/EU"), ("1.5.0", "US/EU"), ("2.0.0", "US/EU"), ("3.0.0", "China"));
         Click(button, "updateToolStripMenuItem_Click_1");
         Until(() => (info = OpenForm<infoForm>()) != null && OnUi(() => Field<Button>(info, "button1").Enabled));
@@ -242,6 +250,17 @@ public class AppCentralNetTests : IDisposable
 
         appCentral.SetValue("installVersion", "1.0.0");
         StartServer();
+        // no version file on the server, then a version whose setup it lacks
+        string latest = Path.Combine(srv, "AppCentral", "latest.txt");
+        File.Move(latest, latest + ".off");
+        Click(form, "updatePicture_Click");
+        Assert.Equal(Text("LostInternet"), Answer("OK"));
+        File.WriteAllText(latest, "3.0.0\n");
+        Click(form, "updatePicture_Click");
+        Assert.Equal(Text("NoUpdates"), Answer("OK"));
+        Until(() => Form1.countProgress == 0 && OpenForm<ProgressForm>() == null);
+        File.Delete(latest);
+        File.Move(latest + ".off", latest);
         Click(form, "updatePicture_Click");
         Until(() => OpenForm<ProgressForm>(f => Field<string>(f, "updateURL") != null) != null);
         Until(() => form.IsDisposed, 150);

@@ -160,8 +160,10 @@ public class AppCentralTests : IDisposable
         {
             Logged("ThinkGearConnector ", "CogniScoreConnector ");
             File.Delete(Log);
+            Raise(Button(form, "alpha"), "OnMouseUp", new MouseEventArgs(MouseButtons.Right, 1, 5, 5, 0));
             Raise(Button(form, "beta"), "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 5, 5, 0));
             Logged("beta ", "ThinkGearConnector ", "CogniScoreConnector ");
+            Assert.DoesNotContain("alpha ", File.ReadAllLines(Log));
             Field<ToolStripMenuItem>(Button(form, "gamma"), "runToolStripMenuItem").PerformClick();
             Logged("gamma ");
         });

@@ -110,6 +110,10 @@ namespace AppLauncher2
             {
                 components.Dispose();
             }
+            if (disposing && individualappRegistry != null)
+            {
+                individualappRegistry.Close();
+            }
             base.Dispose(disposing);
         }
         #endregion
@@ -348,7 +352,8 @@ namespace AppLauncher2
             g.DrawString(localName, nameFont, currentTextColor, nameRect, nameFormat);
             //绘制icon
             if (File.Exists(iconPath))
-                g.DrawImage(Image.FromFile(iconPath), iconRect);
+                using (Image icon = Image.FromFile(iconPath))
+                    g.DrawImage(icon, iconRect);
         }
 
         /// <summary>
@@ -360,7 +365,9 @@ namespace AppLauncher2
             SizeF textSize = g.MeasureString(s, f, (int)maxSize.Width - 5);
             while (textSize.Height > maxSize.Height)
             {
-                f = new Font(f.Name, f.Size - 0.25f, f.Style);
+                Font smaller = new Font(f.Name, f.Size - 0.25f, f.Style);
+                f.Dispose();
+                f = smaller;
                 textSize = g.MeasureString(s, f, (int)maxSize.Width - 5);
             }
             return f;
@@ -418,7 +425,7 @@ namespace AppLauncher2
         //应用图标的mouseUp事件：app点击事件处理
         private void AppButton_MouseUp(object sender, MouseEventArgs e)
         {
-            if (!AppDownloadThreadEnable)
+            if (!AppDownloadThreadEnable && e.Button == MouseButtons.Left)
             {
                 if (Process.GetProcessesByName(this.processName).Length < 1)
                 {
@@ -569,6 +576,7 @@ namespace AppLauncher2
             {
                 appProgressBarDelegate appProgressBarDelegates = new appProgressBarDelegate(beToldDownloadPercent);
                 this.Invoke(appProgressBarDelegates, new object[] { percent });
+                return;
             }
             else
             {
@@ -619,13 +627,15 @@ namespace AppLauncher2
             catch (WebException)
             {
                 MessageBox.Show(LauncherResources.NoInternet.ToString(), LauncherResources.Attention.ToString(), MessageBoxButtons.OK, MessageBoxIcon.Asterisk);
+                AppDownloadThreadEnable = false;
+                Form1.countProgress--;
             }
             //if there is a file
             if (myResponse != null)
             {
+                long contentLength = myResponse.ContentLength;
                 myResponse.Close();
 
-                long contentLength = myResponse.ContentLength;
                 Console.WriteLine("The file size for the update is " + contentLength);
 
                 //this download process for this process
@@ -650,7 +660,7 @@ namespace AppLauncher2
                                 {
                                     outputStream.Write(downloadBuffer, 0, bytesRead);
                                     totalDownloadedByte += bytesRead;
-                                    double currentProgress = (double)totalDownloadedByte / (double)contentLength;
+                                    double currentProgress = contentLength > 0 ? (double)totalDownloadedByte / (double)contentLength : 0;
 
                                     int value = (int)(currentProgress * appProgressBar.Step);//计算progess值的方法
                                     Console.WriteLine(value);
@@ -684,8 +694,11 @@ namespace AppLauncher2
                 }
                 if (CheckFileSizeUtility.checkFileSize(saveLocation, contentLength))
                 {
-                    appProgressBar.Visible = false;
-                    pictureBoxCancel.Visible = false;
+                    this.Invoke(new MethodInvoker(delegate
+                    {
+                        appProgressBar.Visible = false;
+                        pictureBoxCancel.Visible = false;
+                    }));
                     form.toDeleteButton(this);
                     AppDownloadThreadClosing(this, EventArgs.Empty);
                     InstallUtility.installApp(this, saveLocation);

@@ -126,8 +126,8 @@ namespace AppLauncher2
         }
         private List<AppButton> UpdateAppButtonList()
         {
-            appButtonList = new List<AppButton>();
-            appButtonList.Clear();
+            if (appButtonList == null)
+                appButtonList = new List<AppButton>();
             System.GC.Collect();
 
           
@@ -256,12 +256,12 @@ namespace AppLauncher2
             pictureBox1.Location = new Point(Size.Width - pictureBox1.Size.Width - 20, pictureBox1.Location.Y);
             //update1,managerApp,AppStore
             
-            int horizonSpace = (Size.Width - updatePicture.Size.Width - updatePicture.Size.Width - mwmPicture.Size.Width - browseappsPicture.Size.Width) / 8;
+            int horizonSpace = (Size.Width - DocumentationPicture.Size.Width - updatePicture.Size.Width - mwmPicture.Size.Width - browseappsPicture.Size.Width) / 8;
 
             int beginIndex = horizonSpace;
-            updatePicture.Location = new Point(beginIndex, updatePicture.Location.Y);
+            DocumentationPicture.Location = new Point(beginIndex, DocumentationPicture.Location.Y);
 
-            beginIndex = beginIndex + 2 * horizonSpace + updatePicture.Size.Width;
+            beginIndex = beginIndex + 2 * horizonSpace + DocumentationPicture.Size.Width;
             updatePicture.Location = new Point(beginIndex, updatePicture.Location.Y);
 
             beginIndex = beginIndex + 2 * horizonSpace + updatePicture.Size.Width;
@@ -365,7 +365,7 @@ namespace AppLauncher2
             }
             catch
             {
-                 progressForm.Close();
+                 progressForm.CloseForm();
                  MessageBox.Show((String)LauncherResources.GetObject("NoInternet"),
                                    LauncherResources.GetObject("Attention").ToString(),
                                           MessageBoxButtons.OK,
@@ -424,8 +424,9 @@ namespace AppLauncher2
                     }
 
                 }
-                catch (System.IO.IOException xo)
+                catch (Exception xo) when (xo is System.IO.IOException || xo is WebException || xo is FormatException)
                 {
+                    progressForm.CloseForm();
                     MessageBox.Show((String)LauncherResources.GetObject("LostInternet"),
                                                     LauncherResources.GetObject("Attention").ToString(),
                                                            MessageBoxButtons.OK,

@@ -89,14 +89,16 @@ namespace AppLauncher2
 			catch (WebException ex)
 			{
 				this.AppCentralDownloadThreadEnable = false;
+				Form1.countProgress--;
 				MessageBox.Show((string)this.LauncherResources.GetObject("NoUpdates"));
+				this.CloseForm();
 			}
 			if (httpWebResponse == null)
 			{
 				return;
 			}
-			httpWebResponse.Close();
 			long contentLength = httpWebResponse.ContentLength;
+			httpWebResponse.Close();
 			Console.WriteLine("The file size for the update is " + contentLength);
 			long num2 = 0L;
 			using (WebClient webClient = new WebClient())
@@ -114,7 +116,7 @@ namespace AppLauncher2
 							{
 								outputStream.Write(array, 0, num3);
 								num2 += num3;
-								double num4 = (double)num2 / (double)contentLength;
+								double num4 = contentLength > 0 ? (double)num2 / (double)contentLength : 0.0;
 								int num5 = (int)(num4 * (double)this.progressBar1.Step);
 								Console.WriteLine(num5);
 								this.UpdateProgressBar(num5);
@@ -126,12 +128,10 @@ namespace AppLauncher2
 						catch (WebException ex2)
 						{
 							MessageBox.Show((string)this.LauncherResources.GetObject("LostInternet"));
-							return;
 						}
 						catch (IOException ex3)
 						{
 							MessageBox.Show((string)this.LauncherResources.GetObject("LostInternet"));
-							return;
 						}
 						this.AppCentralDownloadThreadEnable = false;
 						Form1.countProgress--;

@@ -631,8 +631,9 @@ namespace ThinkGear.Libraries {
 
 			// Clean up server connection.
 			server.Stop();
-			if (!ReferenceEquals(device, null))
-				CleanupHeadset();
+			// Leave the headset state as a new Bridge has it.
+			ReconfigureOutput(new ClientConfiguration());
+			ClearError();
 			server = null;
 
 			// Send out shutdown notification.

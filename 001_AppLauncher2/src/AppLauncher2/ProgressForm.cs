@@ -86,7 +86,7 @@ namespace AppLauncher2
 			{
 				httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
 			}
-			catch (WebException ex)
+			catch (WebException)
 			{
 				this.AppCentralDownloadThreadEnable = false;
 				Form1.countProgress--;
@@ -100,36 +100,36 @@ namespace AppLauncher2
 			long contentLength = httpWebResponse.ContentLength;
 			httpWebResponse.Close();
 			Console.WriteLine("The file size for the update is " + contentLength);
-			long num2 = 0L;
+			long totalDownloadedByte = 0;
 			using (WebClient webClient = new WebClient())
 			{
 				using (Stream inputStream = webClient.OpenRead(new Uri(this.updateURL)))
 				{
 					using (Stream outputStream = new FileStream(this.saveLocation, FileMode.Create, FileAccess.Write, FileShare.None))
 					{
-						int num3 = 0;
-						byte[] array = new byte[500000];
-						Console.WriteLine("Buffer size is " + array.Length);
+						int bytesRead = 0;
+						byte[] downloadBuffer = new byte[500000];
+						Console.WriteLine("Buffer size is " + downloadBuffer.Length);
 						try
 						{
-							while ((num3 = inputStream.Read(array, 0, array.Length)) > 0 && this.AppCentralDownloadThreadEnable)
+							while ((bytesRead = inputStream.Read(downloadBuffer, 0, downloadBuffer.Length)) > 0 && this.AppCentralDownloadThreadEnable)
 							{
-								outputStream.Write(array, 0, num3);
-								num2 += num3;
-								double num4 = contentLength > 0 ? (double)num2 / (double)contentLength : 0.0;
-								int num5 = (int)(num4 * (double)this.progressBar1.Step);
-								Console.WriteLine(num5);
-								this.UpdateProgressBar(num5);
-								this.UpdateProgress(num4, num2, contentLength);
-								Console.WriteLine("Total bytes downloaded: " + num2 + " ProgressValue: " + num5 + " Percent: " + num4 * 100.0);
+								outputStream.Write(downloadBuffer, 0, bytesRead);
+								totalDownloadedByte += bytesRead;
+								double currentProgress = contentLength > 0 ? (double)totalDownloadedByte / (double)contentLength : 0.0;
+								int value = (int)(currentProgress * this.progressBar1.Step);
+								Console.WriteLine(value);
+								this.UpdateProgressBar(value);
+								this.UpdateProgress(currentProgress, totalDownloadedByte, contentLength);
+								Console.WriteLine("Total bytes downloaded: " + totalDownloadedByte + " ProgressValue: " + value + " Percent: " + currentProgress * 100.0);
 								Thread.Sleep(800);
 							}
 						}
-						catch (WebException ex2)
+						catch (WebException)
 						{
 							MessageBox.Show((string)this.LauncherResources.GetObject("LostInternet"));
 						}
-						catch (IOException ex3)
+						catch (IOException)
 						{
 							MessageBox.Show((string)this.LauncherResources.GetObject("LostInternet"));
 						}

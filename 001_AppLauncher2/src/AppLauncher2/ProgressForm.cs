@@ -175,8 +175,7 @@ namespace AppLauncher2
 			if (base.InvokeRequired)
 			{
 				UpdateProgressDelegate method = UpdateProgress;
-				object[] args = new object[3] { value, totalBytesDownloaded, updateFileSize };
-				Invoke(method, args);
+				Invoke(method, value, totalBytesDownloaded, updateFileSize);
 				return;
 			}
 			this.Text = this.formName + "     " + (int)(value * 100.0) + "%      " + totalBytesDownloaded / 1000 + "KB/" + updateFileSize / 1000 + "KB";

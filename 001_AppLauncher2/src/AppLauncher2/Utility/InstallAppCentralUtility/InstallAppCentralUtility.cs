@@ -10,14 +10,14 @@ namespace AppLauncher2.Utility.InstallAppCentralUtility
 	{
 		public static string setSaveLocation()
 		{
-			string text = AppCentralPath.getAppCentralPath() + "\\updatedownload";
-			if (!Directory.Exists(text))
+			string saveLocation = AppCentralPath.getAppCentralPath() + "\\updatedownload";
+			if (!Directory.Exists(saveLocation))
 			{
-				Directory.CreateDirectory(text);
+				Directory.CreateDirectory(saveLocation);
 			}
-			text += "\\AppCentral-Setup.exe";
-			Console.WriteLine(text);
-			return text;
+			saveLocation += "\\AppCentral-Setup.exe";
+			Console.WriteLine(saveLocation);
+			return saveLocation;
 		}
 
 		public static void installAppCentral()

@@ -196,19 +196,19 @@ namespace AppLauncher2
                         System.Xml.XmlNodeList list = versionNode.ChildNodes;
                         foreach (System.Xml.XmlNode node in list)
                         {
-                            System.Xml.XmlElement elementList = (System.Xml.XmlElement)node;                                                                                                                    
-                             if (appxmlVersion == highestVersion && elementList.Name == "relative_updateURL")
+                            System.Xml.XmlElement element = (System.Xml.XmlElement)node;                                                                                                                    
+                             if (appxmlVersion == highestVersion && element.Name == "relative_updateURL")
                                  {
-                                     updateURL = host + elementList.InnerText;
+                                     updateURL = host + element.InnerText;
                                  }
-                             else if (appxmlVersion == highestVersion && elementList.Name == "updateURL")
+                             else if (appxmlVersion == highestVersion && element.Name == "updateURL")
                              {
-                                 updateURL = elementList.InnerText;
+                                 updateURL = element.InnerText;
                              }
 
-                             if (elementList.Name == "versionUpdateDetail" && elementList.GetAttribute("language").Equals(standardLanguage))
+                             if (element.Name == "versionUpdateDetail" && element.GetAttribute("language").Equals(standardLanguage))
                              {
-                                 tempUpdateInfo = tempUpdateInfo + elementList.InnerText + "\r\n"+ "\r\n"; // Update detail presentation
+                                 tempUpdateInfo = tempUpdateInfo + element.InnerText + "\r\n"+ "\r\n"; // Update detail presentation
                              }                              
                         }                                                          
                     }
@@ -224,7 +224,7 @@ namespace AppLauncher2
                 }
 
                 Console.WriteLine(LauncherResources.GetObject("NoUpdates").ToString());
-                return (string)LauncherResources.GetObject("NoUpdates").ToString();
+                return LauncherResources.GetObject("NoUpdates").ToString();
             }
             catch (System.Net.WebException webEx)
             {

@@ -483,8 +483,7 @@ namespace AppLauncher2
                 }
                 else//从中判断
                 {
-                    string txt = LauncherResources.CheckInternet;
-                    infoForm inForm = new infoForm(txt,this);
+                    infoForm inForm = new infoForm(LauncherResources.CheckInternet,this);
                     try
                     {
                         NetworkInterface.GetIsNetworkAvailable();//else  判断internet是否可使用
@@ -839,8 +838,7 @@ namespace AppLauncher2
 
         private void pictureBoxCancel_MouseHover(object sender, EventArgs e)
         {
-            string tips = "Cancel";
-            CancelToolTip.Show(tips, pictureBoxCancel);
+            CancelToolTip.Show("Cancel", pictureBoxCancel);
         }
 
         private void pictureBoxCancel_MouseLeave(object sender, EventArgs e)

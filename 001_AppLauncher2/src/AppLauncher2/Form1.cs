@@ -629,8 +629,7 @@ namespace AppLauncher2
         {
             foreach (AppInfo app in appInfoList)
             {
-                AppInfo appTemp = app;
-                Console.WriteLine("旧序列：" + appTemp.AppName);
+                Console.WriteLine("旧序列：" + app.AppName);
             }
             for (int i = 0; i < appInfoList.Count; i++)
             {
@@ -646,8 +645,7 @@ namespace AppLauncher2
             Console.WriteLine(appInfoList.Count);
             foreach (AppInfo app in appInfoList)
             {
-                AppInfo appTemp = app;
-                Console.WriteLine("新序列就是这样：" + appTemp.AppName);
+                Console.WriteLine("新序列就是这样：" + app.AppName);
             }
         }
     }

@@ -104,7 +104,7 @@ namespace Utility.Net
                 }
                 catch (Exception e)
                 {
-                    System.Console.WriteLine("线程中止1：" + (string)e.ToString());
+                    System.Console.WriteLine("线程中止1：" + e.ToString());
                 }
                 
                 notifyCancelDownload();
@@ -112,7 +112,7 @@ namespace Utility.Net
             }
 
             System.ComponentModel.ComponentResourceManager launcherResources
-                = (System.ComponentModel.ComponentResourceManager)appStore.Control.AppStoreControl.getResource();
+                = appStore.Control.AppStoreControl.getResource();
             
             //1.获取
 

@@ -29,7 +29,7 @@ namespace appStore.Model
         private List<IAppStoreInstallListener> installListenerList;
 
         private System.ComponentModel.ComponentResourceManager LauncherResources
-            = (System.ComponentModel.ComponentResourceManager)appStore.Control.AppStoreControl.getResource();
+            = appStore.Control.AppStoreControl.getResource();
 
         public Thread downloadThread;
 

@@ -460,7 +460,7 @@ namespace appStore.View
         public void tellModelMessage(AppStoreMessage asm) {
             if (asm.isHaveIsStartDownload())
             {
-                if ((Boolean)asm.getIsStartDownload())
+                if (asm.getIsStartDownload())
                 {
                     //enable cancel button and disable the download button.
                     this.makeCancelButEnable();
@@ -468,7 +468,7 @@ namespace appStore.View
                 }
             }
             else if (asm.isHaveIsEndDownload()) {
-                if ((Boolean)asm.getIsEndDownload()) {
+                if (asm.getIsEndDownload()) {
                     this.makeCancelButDisable();
                     this.makeDownloadButEnable();
                 }

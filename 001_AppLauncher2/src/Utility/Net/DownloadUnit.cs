@@ -229,13 +229,11 @@ namespace Utility.Net
 
                                         foreach (IDownloadListener i in downloadListenerList)
                                         {
-                                            IDownloadListener uc;
-                                            uc = i;
                                             double x = updateFileSize > 0 ? (double)totalBytesDownloaded / (double)updateFileSize * 100 : 0;//計算文件進度
                                             DownloadMessage msg = new DownloadMessage();
                                             msg.putDownloadedPercent(x);
 
-                                            uc.beToldDownloadInfo(msg);
+                                            i.beToldDownloadInfo(msg);
 
 
                                         }//end of for once
@@ -328,9 +326,7 @@ namespace Utility.Net
 
                     foreach (IDownloadListener i in downloadListenerList)
                     {
-                        IDownloadListener uc;
-                        uc = i;
-                        uc.beToldDownloadInfo(msg);
+                        i.beToldDownloadInfo(msg);
 
                     }
 
@@ -362,9 +358,7 @@ namespace Utility.Net
 
             foreach (IDownloadListener i in downloadListenerList)
             {
-                IDownloadListener uc;
-                uc = i;
-                uc.beToldDownloadInfo(msg);
+                i.beToldDownloadInfo(msg);
             }
                
 
@@ -383,9 +377,7 @@ namespace Utility.Net
 
             foreach (IDownloadListener i in downloadListenerList)
             {
-                IDownloadListener uc;
-                uc = i;
-                uc.beToldDownloadInfo(msg);
+                i.beToldDownloadInfo(msg);
             }
 
 

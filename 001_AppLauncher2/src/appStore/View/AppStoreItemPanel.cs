@@ -375,12 +375,12 @@ namespace appStore.View
             }
         }
 
-        private delegate void UIUVDelegate();
+        private delegate void setDownloadingUIunVisiableDele();
         public void setDownloadingUIunVisiable()
         {
             if (this.InvokeRequired)
             {
-                UIUVDelegate d = new UIUVDelegate(setDownloadingUIunVisiable);
+                setDownloadingUIunVisiableDele d = new setDownloadingUIunVisiableDele(setDownloadingUIunVisiable);
                 this.Invoke(d);
             }
             else

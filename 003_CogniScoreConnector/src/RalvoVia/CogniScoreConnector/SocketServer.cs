@@ -265,13 +265,11 @@ namespace RalvoVia.CogniScoreConnector
                                         //we need to know if the task is ralvovia's task first
                                         if (theApp.ralvoViaTasks.ContainsKey(getTaskRequest.taskName))
                                         {
-                                            Task gevTaskTask = theApp.ralvoViaTasks[getTaskRequest.taskName];
-                                            WriteObjectToStream(s, gevTaskTask);
+                                            WriteObjectToStream(s, theApp.ralvoViaTasks[getTaskRequest.taskName]);
                                         }
                                         else if (theApp.appTasks.ContainsKey(getTaskRequest.taskName))
                                         {
-                                            Task appTask = theApp.appTasks[getTaskRequest.taskName];
-                                            WriteObjectToStream(s, appTask);
+                                            WriteObjectToStream(s, theApp.appTasks[getTaskRequest.taskName]);
                                         }
                                         else
                                             WriteErrorToStream(s, ErrorResponse.ErrorTypes.InvalidTaskName);

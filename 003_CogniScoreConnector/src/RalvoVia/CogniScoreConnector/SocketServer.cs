@@ -469,14 +469,12 @@ namespace RalvoVia.CogniScoreConnector
 
         private void WriteErrorToStream(NetworkStream s, ErrorResponse.ErrorTypes e)
         {
-            string output = JsonConvert.ExportToString(new ErrorResponse(e));
-            WriteStringToStream(s, output);
+            WriteStringToStream(s, JsonConvert.ExportToString(new ErrorResponse(e)));
         }
 
         private void WriteObjectToStream(NetworkStream s, object o)
         {
-            string output = JsonConvert.ExportToString(o);
-            WriteStringToStream(s, output);
+            WriteStringToStream(s, JsonConvert.ExportToString(o));
         }
 
         private void WriteStringToStream(NetworkStream s, string content)

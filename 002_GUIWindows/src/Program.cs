@@ -30,10 +30,10 @@ namespace GUIWindows
             {
                 Application.EnableVisualStyles();
                 Application.SetCompatibleTextRenderingDefault(false);
-                Form1 Init = new Form1();
-                Init.Show();
+                Form1 form = new Form1();
+                form.Show();
                 // Showing and then hiding creates the form's window handle but keeps it invisible.
-                Init.Hide();
+                form.Hide();
                 // With no form passed, the loop runs until Application.Exit or ExitThread is
                 // called.
                 Application.Run();

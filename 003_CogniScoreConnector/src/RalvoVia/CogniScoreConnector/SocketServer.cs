@@ -265,13 +265,11 @@ namespace RalvoVia.CogniScoreConnector
                                         //we need to know if the task is ralvovia's task first
                                         if (theApp.ralvoViaTasks.ContainsKey(getTaskRequest.taskName))
                                         {
-                                            Task gevTaskTask = theApp.ralvoViaTasks[getTaskRequest.taskName];
-                                            WriteObjectToStream(s, gevTaskTask);
+                                            WriteObjectToStream(s, theApp.ralvoViaTasks[getTaskRequest.taskName]);
                                         }
                                         else if (theApp.appTasks.ContainsKey(getTaskRequest.taskName))
                                         {
-                                            Task appTask = theApp.appTasks[getTaskRequest.taskName];
-                                            WriteObjectToStream(s, appTask);
+                                            WriteObjectToStream(s, theApp.appTasks[getTaskRequest.taskName]);
                                         }
                                         else
                                             WriteErrorToStream(s, ErrorResponse.ErrorTypes.InvalidTaskName);
@@ -471,14 +469,12 @@ namespace RalvoVia.CogniScoreConnector
 
         private void WriteErrorToStream(NetworkStream s, ErrorResponse.ErrorTypes e)
         {
-            string output = JsonConvert.ExportToString(new ErrorResponse(e));
-            WriteStringToStream(s, output);
+            WriteStringToStream(s, JsonConvert.ExportToString(new ErrorResponse(e)));
         }
 
         private void WriteObjectToStream(NetworkStream s, object o)
         {
-            string output = JsonConvert.ExportToString(o);
-            WriteStringToStream(s, output);
+            WriteStringToStream(s, JsonConvert.ExportToString(o));
         }
 
         private void WriteStringToStream(NetworkStream s, string content)

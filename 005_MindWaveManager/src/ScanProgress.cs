@@ -210,12 +210,12 @@ namespace MindWaveManager
       while (enableTimeoutThread)
       {
         double elapsedTime = (DateTime.UtcNow - startTime).TotalMilliseconds;
-        if (elapsedTime > 50 * 1000)
+        if (elapsedTime > TIMEOUT_DURATION)
         {
             isSuccess = false;
             CreateResultForms();
         }
-        Thread.Sleep(1 * 1000);
+        Thread.Sleep(CHECK_INTERVAL);
       }
     }
 

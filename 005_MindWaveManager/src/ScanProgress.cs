@@ -174,11 +174,11 @@ namespace MindWaveManager
         statusLabel.Text = LABEL_LOOKING;
         // ConnectScan runs on its own thread so the dialog's message loop keeps the marquee
         // moving.
-        startScan = new Thread(FinishScan);
+        startScan = new Thread(RunScan);
         startScan.Start();
     }
 
-    private void FinishScan()
+    private void RunScan()
     {
       c.ConnectScan();
     }

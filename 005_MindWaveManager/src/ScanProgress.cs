@@ -222,8 +222,7 @@ namespace MindWaveManager
     private void device_DataReceived(object sender, EventArgs e)
     {
       Device.DataEventArgs eA = (Device.DataEventArgs)e;
-      DataRow[] dataRowArray = eA.DataRowArray;
-      foreach (DataRow item in dataRowArray)
+      foreach (DataRow item in eA.DataRowArray)
       {
         switch (scanStatus)
         {
@@ -242,8 +241,7 @@ namespace MindWaveManager
                                           (byte)((headsetID >> 0)& 0xff)
               };
               c.Send(device.PortName, bytes);
-              String prompt = String.Format(LABEL_CHECKING, headsetID);
-              UpdateScanningStatus(prompt);
+              UpdateScanningStatus(String.Format(LABEL_CHECKING, headsetID));
             }
             else
             {

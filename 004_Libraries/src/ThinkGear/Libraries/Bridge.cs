@@ -435,7 +435,7 @@ namespace ThinkGear.Libraries {
 				else if(clients.Count > 0)
 					OnHeadsetConnectionError(ErrorEventArgs.ErrorType.AbruptDisconnectError);
 				else
-					OnHeadsetDisconnected((args.Device as Device).PortName);
+					OnHeadsetDisconnected(args.Device.PortName);
 			}
 
 			scanState = ConnectorScanState.NotScanning;

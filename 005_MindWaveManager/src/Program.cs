@@ -27,9 +27,9 @@ namespace MindWaveManager {
         [STAThread]
         static void Main (string [] args) {
             AttachConsole ( ATTACH_PARENT_PROCESS );
-            Mutex mutex = new Mutex (true, "MindWave Manager", out bool New);
+            Mutex mutex = new Mutex (true, "MindWave Manager", out bool createdNew);
 
-            if (New) {
+            if (createdNew) {
                 Application.EnableVisualStyles ();
                 Application.SetCompatibleTextRenderingDefault (false);
                 try {

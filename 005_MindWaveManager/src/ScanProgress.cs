@@ -174,11 +174,11 @@ namespace MindWaveManager
         statusLabel.Text = LABEL_LOOKING;
         // ConnectScan runs on its own thread so the dialog's message loop keeps the marquee
         // moving.
-        startScan = new Thread(FinishScan);
+        startScan = new Thread(RunScan);
         startScan.Start();
     }
 
-    private void FinishScan()
+    private void RunScan()
     {
       c.ConnectScan();
     }
@@ -210,20 +210,19 @@ namespace MindWaveManager
       while (enableTimeoutThread)
       {
         double elapsedTime = (DateTime.UtcNow - startTime).TotalMilliseconds;
-        if (elapsedTime > 50 * 1000)
+        if (elapsedTime > TIMEOUT_DURATION)
         {
             isSuccess = false;
             CreateResultForms();
         }
-        Thread.Sleep(1 * 1000);
+        Thread.Sleep(CHECK_INTERVAL);
       }
     }
 
     private void device_DataReceived(object sender, EventArgs e)
     {
       Device.DataEventArgs eA = (Device.DataEventArgs)e;
-      DataRow[] dataRowArray = eA.DataRowArray;
-      foreach (DataRow item in dataRowArray)
+      foreach (DataRow item in eA.DataRowArray)
       {
         switch (scanStatus)
         {
@@ -242,8 +241,7 @@ namespace MindWaveManager
                                           (byte)((headsetID >> 0)& 0xff)
               };
               c.Send(device.PortName, bytes);
-              String prompt = String.Format(LABEL_CHECKING, headsetID);
-              UpdateScanningStatus(prompt);
+              UpdateScanningStatus(String.Format(LABEL_CHECKING, headsetID));
             }
             else
             {

@@ -31,6 +31,7 @@ namespace AppLauncher2
             textBox1.Text = info;
             this.appName = appButton.appName;
             this.appButton = appButton;
+            CreateHandle(); // The update thread then sets the text on this form's thread, also before the form is shown
             System.Threading.Thread t = new System.Threading.Thread(showUpdateInfo); // Open another thread to show the updates and text change in textBox1
             t.IsBackground =true;
             t.Start();

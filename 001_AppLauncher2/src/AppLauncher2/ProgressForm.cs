@@ -70,6 +70,7 @@ namespace AppLauncher2
 		private void ProgressFormUpdate()
 		{
 			this.progressBar1.Visible = true;
+			this.CreateHandle(); // The download thread then reaches the form on its own thread, also before it is shown
 			this.downloadThread = new Thread(DownloadThread);
 			this.AppCentralDownloadThreadEnable = true;
 			this.downloadThread.Start();

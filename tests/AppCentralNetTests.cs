@@ -295,6 +295,7 @@ public class AppCentralNetTests : IDisposable
         File.Move(latest, latest + ".off");
         Click(form, "updatePicture_Click");
         Assert.Equal(Text("LostInternet"), Answer("OK"));
+        Until(() => Form1.countProgress == 0); // counted off after the message
         File.WriteAllText(latest, "3.0.0\n");
         Click(form, "updatePicture_Click");
         Assert.Equal(Text("NoUpdates"), Answer("OK"));

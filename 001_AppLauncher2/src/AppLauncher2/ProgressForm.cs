@@ -64,13 +64,13 @@ namespace AppLauncher2
 			base.Controls.Remove(this.pictureBox1);
 			this.progressBar1.Visible = true;
 			this.form = form;
+			this.CreateHandle(); // The download thread then reaches the form on its own thread, also before it is shown
 			this.ProgressFormUpdate();
 		}
 
 		private void ProgressFormUpdate()
 		{
 			this.progressBar1.Visible = true;
-			this.CreateHandle(); // The download thread then reaches the form on its own thread, also before it is shown
 			this.downloadThread = new Thread(DownloadThread);
 			this.AppCentralDownloadThreadEnable = true;
 			this.downloadThread.Start();

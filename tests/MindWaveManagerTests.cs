@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -40,6 +41,7 @@ public class MindWaveManagerTests
   {
     public MainPanel Panel;
     readonly Thread thread;
+    readonly List<Form> steps = new List<Form>();
 
     public Ui(Boolean wizardOnly)
     {
@@ -70,7 +72,11 @@ public class MindWaveManagerTests
       for (int i = 0; i < 200; i++)
       {
         T f = On(() => Application.OpenForms.OfType<T>().FirstOrDefault(x => x.Visible));
-        if (f != null) return f;
+        if (f != null)
+        {
+          steps.Add(f);
+          return f;
+        }
         Thread.Sleep(100);
       }
       throw new TimeoutException(typeof(T).Name);
@@ -88,8 +94,11 @@ public class MindWaveManagerTests
 
     public Boolean Ended(int seconds) => thread.Join(seconds * 1000);
 
+    // A closed step's modal loop returns only at its next message; ExitThread posted before then
+    // would end only that loop and leave the panel's own loop running.
     public void Dispose()
     {
+      for (int i = 0; i < 100 && steps.Any(f => f.Modal); i++) Thread.Sleep(50);
       if (thread.IsAlive) Panel.BeginInvoke(new MethodInvoker(Application.ExitThread));
       thread.Join(5000);
     }
